@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace GetDeviceInfo
+{
+    public partial class App : Application
+    {
+    }
+}

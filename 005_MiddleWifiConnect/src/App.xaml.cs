@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MiddleWifiConnect
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace Run {
+    /// <summary>
+    /// App.xaml 的交互逻辑
+    /// </summary>
+    public partial class App : Application {
+    }
+}
