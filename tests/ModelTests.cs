@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using Microsoft.Win32;
+using VideoGuider;
+using VideoPaint.Model;
+using Xunit;
+
+namespace Tests
+{
+    public class VideoPaintModelTests
+    {
+        [Fact]
+        public void GetButtonFunction_MapsTheThreeButtons_AndNoneFromThree()
+        {
+            ButtonFunctionManage manage = new ButtonFunctionManage();
+            manage.ButtonFunction_2 = ButtonFunction.ZoomOut;
+            Assert.Equal(ButtonFunction.RotateRight, manage.GetButtonFunction(0));
+            Assert.Equal(ButtonFunction.ZoomOut, manage.GetButtonFunction(1));
+            Assert.Equal(ButtonFunction.ZoomOut, manage.GetButtonFunction(2));
+            Assert.Equal(ButtonFunction.None, manage.GetButtonFunction(3));
+            Assert.Equal(ButtonFunction.None, manage.GetButtonFunction(255));
+        }
+
+        [Fact]
+        public void Base64_RoundTripsThroughACodePage_AndDecodeKeepsInputOnBadCodePage()
+        {
+            string encoded = Base64.EncodeBase64("gb2312", "实物展台");
+            Assert.Equal(Convert.ToBase64String(new byte[] { 0xCA, 0xB5, 0xCE, 0xEF, 0xD5, 0xB9, 0xCC, 0xA8 }), encoded);
+            Assert.Equal("实物展台", Base64.DecodeBase64("gb2312", encoded));
+            Assert.Equal(encoded, Base64.DecodeBase64("no-such-code-page", encoded));
+        }
+    }
+
+    public class VideoGuiderTests
+    {
+        const string AppPaths = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\VideoPaint.exe";
+        static readonly string[] SupportFiles = { "Cjwdev.WindowsApi.dll", "installservice.bat", "LibProcess.dll", "msvcp120.dll", "msvcr120.dll", "OneKeyStartServer.exe", "removeservice.bat", "Run.exe" };
+
+        static BlockingCollection<string> RunAll(params IBHTask[] tasks)
+        {
+            BlockingCollection<string> results = new BlockingCollection<string>();
+            TaskManger manager = new TaskManger();
+            int index = 0;
+            foreach (IBHTask task in tasks)
+            {
+                int number = ++index;
+                task.ReceivedInfo += (s, e) => results.Add(number + ":" + e.Content);
+                manager.AddTask(task);
+            }
+            manager.Start();
+            return results;
+        }
+
+        static string Next(BlockingCollection<string> results)
+        {
+            string result;
+            Assert.True(results.TryTake(out result, 15000));
+            return result;
+        }
+
+        [Fact]
+        public void Task2_CopiesTheSupportFilesIntoTheServiceFolder_InQueueOrder()
+        {
+            string dir = TestDir.Make();
+            Directory.CreateDirectory(Path.Combine(dir, "VP", "Service"));
+            Directory.CreateDirectory(Path.Combine(dir, "support"));
+            foreach (string name in SupportFiles)
+            {
+                File.WriteAllText(Path.Combine(dir, "support", name), name);
+            }
+            string before = Environment.CurrentDirectory;
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(AppPaths))
+            {
+                key.SetValue("", dir + @"/VP\VideoPaint.exe");
+            }
+            try
+            {
+                Environment.CurrentDirectory = dir;
+                BlockingCollection<string> results = RunAll(new Task2(), new Task2());
+                Assert.Equal("1:Seccess", Next(results));
+                Assert.Equal("2:Seccess", Next(results));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = before;
+                Registry.LocalMachine.DeleteSubKey(AppPaths, false);
+            }
+            foreach (string name in SupportFiles)
+            {
+                Assert.Equal(name, File.ReadAllText(Path.Combine(dir, "VP", "Service", name)));
+            }
+        }
+
+        [Fact]
+        public void Task2_ReportsErrorWithoutTheAppPathsEntry()
+        {
+            Registry.LocalMachine.DeleteSubKey(AppPaths, false);
+            Assert.Equal("1:Error", Next(RunAll(new Task2())));
+        }
+    }
+}
