@@ -1197,7 +1197,7 @@ namespace BWireless
             if (Width == 0) { return; }
             if (Height == 0) { return; }
             if (Size == 0) { return; }
-            LibProcessWifiInterface.ALRAVO_Camctl_SetCode(104);
+            LibProcessWifiInterface.BHYF_Camctl_SetCode(104);
             LibProcessWifiInterface.SImage Img;
             Img.p_uchData = pImg;
             Img.i_Height = Height;
@@ -1208,7 +1208,7 @@ namespace BWireless
             // A zeroed SPoint is copied into the unmanaged buffer first so the library starts from
             // known contents. The buffer is read back only after a positive result.
             Marshal.StructureToPtr(sPoint, structPzinfoUser, true);
-            int result = LibProcessWifiInterface.ALRAVO_GetRectCornerPoint(Img, structPzinfoUser, 0);
+            int result = LibProcessWifiInterface.BHYF_GetRectCornerPoint(Img, structPzinfoUser, 0);
             if (result > 0)
             {
                 if (HandlePaperImagePoint != null)
@@ -1230,7 +1230,7 @@ namespace BWireless
             if (Width == 0) { return -1; }
             if (Height == 0) { return -1; }
             if (Size == 0) { return -1; }
-            LibProcessWifiInterface.ALRAVO_Camctl_SetCode(104);
+            LibProcessWifiInterface.BHYF_Camctl_SetCode(104);
             LibProcessWifiInterface.SImage Img;
             Img.p_uchData = pImg;
             Img.i_Height = Height;
@@ -1239,7 +1239,7 @@ namespace BWireless
             int Sstructure = Marshal.SizeOf(typeof(LibProcessWifiInterface.SPoint));
             IntPtr structPzinfoUser = Marshal.AllocHGlobal(Sstructure);
             Marshal.StructureToPtr(sPoint, structPzinfoUser, true);
-            int result = LibProcessWifiInterface.ALRAVO_GetRectCornerPoint(Img, structPzinfoUser, 0);
+            int result = LibProcessWifiInterface.BHYF_GetRectCornerPoint(Img, structPzinfoUser, 0);
             // Only a negative result stops here. A corner result of 0 still goes on to the crop,
             // unlike GetImagePaperPoint, which raises its event only on a positive result.
             if (result < 0)
@@ -1265,7 +1265,7 @@ namespace BWireless
             Marshal.StructureToPtr(sGustImage, pPzinfoUser, true);
             // Every exit from this point must free structPzinfoUser, the crop pixel buffer and
             // pPzinfoUser. Each branch below frees all three.
-            result = LibProcessWifiInterface.ALRAVO_CutRequestedROI(Img, pPzinfoUser, structPzinfoUser, sBefore, sAfter, 1);
+            result = LibProcessWifiInterface.BHYF_CutRequestedROI(Img, pPzinfoUser, structPzinfoUser, sBefore, sAfter, 1);
             if (result <= 0)
             {
                 Marshal.FreeHGlobal(structPzinfoUser);
@@ -1278,7 +1278,7 @@ namespace BWireless
                 sGustImage = (LibProcessWifiInterface.SImage)Marshal.PtrToStructure(pPzinfoUser, typeof(LibProcessWifiInterface.SImage));
                 // The swap works in place on the cropped buffer. Both the enhance input and the
                 // plain output therefore carry the swapped channel order.
-                LibProcessWifiInterface.ALRAVO_Camctl_RGB2BGR_Data(sGustImage.i_Width, sGustImage.i_Height, sGustImage.i_Height * sGustImage.i_Width * 3, sGustImage.p_uchData);
+                LibProcessWifiInterface.BHYF_Camctl_RGB2BGR_Data(sGustImage.i_Width, sGustImage.i_Height, sGustImage.i_Height * sGustImage.i_Width * 3, sGustImage.p_uchData);
                 if (IsEnhence == true)
                 {
                     LibProcessWifiInterface.SImage sPickImage;
@@ -1287,7 +1287,7 @@ namespace BWireless
                     sPickImage.i_Width = 0;
                     IntPtr pstructPickPicINfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(LibProcessWifiInterface.SImage)));
                     Marshal.StructureToPtr(sPickImage, pstructPickPicINfo, true);
-                    result = LibProcessWifiInterface.ALRAVO_MulticolorOptimizeImage(sGustImage, pstructPickPicINfo, sBefore, sAfter);
+                    result = LibProcessWifiInterface.BHYF_MulticolorOptimizeImage(sGustImage, pstructPickPicINfo, sBefore, sAfter);
                     if (result > 0)
                     {
                         sPickImage = (LibProcessWifiInterface.SImage)Marshal.PtrToStructure(pstructPickPicINfo, typeof(LibProcessWifiInterface.SImage));
@@ -1326,7 +1326,7 @@ namespace BWireless
         /// <returns></returns>
         public static int ALRAVO_Camctl_AutoAddStrote(int width, int height, int size, IntPtr src, IntPtr dst)
         {
-            return LibProcessWifiInterface.ALRAVO_Camctl_AutoAddStrote(width, height, size, src, dst);
+            return LibProcessWifiInterface.BHYF_Camctl_AutoAddStrote(width, height, size, src, dst);
         }
         #endregion
         #region Lib库回调函数
@@ -1431,7 +1431,7 @@ namespace BWireless
             int Sstructure2 = Marshal.SizeOf(typeof(LibProcessWifiInterface.SPoint));
             IntPtr _BookPointData2 = Marshal.AllocHGlobal(Sstructure2);
             Marshal.StructureToPtr(_BookPoint2, _BookPointData2, true);
-            int _BookResult = LibProcessWifiInterface.ALRAVO_GetBookCornerPoint(_BookImg, _BookPointData1, _BookPointData2);
+            int _BookResult = LibProcessWifiInterface.BHYF_GetBookCornerPoint(_BookImg, _BookPointData1, _BookPointData2);
             if (_BookResult > 0)
             {
                 if (HandleBookImagePoint != null)
@@ -1471,7 +1471,7 @@ namespace BWireless
             int Sstructure2 = Marshal.SizeOf(typeof(LibProcessWifiInterface.SPoint));
             IntPtr _BookPointData2 = Marshal.AllocHGlobal(Sstructure2);
             Marshal.StructureToPtr(_BookPoint2, _BookPointData2, true);
-            int _BookResult = LibProcessWifiInterface.ALRAVO_GetBookCornerPoint(_BookImg, _BookPointData1, _BookPointData2);
+            int _BookResult = LibProcessWifiInterface.BHYF_GetBookCornerPoint(_BookImg, _BookPointData1, _BookPointData2);
             if (_BookResult > 0)
             {
                 LibProcessWifiInterface.SImage _SplitBookImg1;
@@ -1488,7 +1488,7 @@ namespace BWireless
                 IntPtr _BookPointData4 = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(LibProcessWifiInterface.SImage)));
                 Marshal.StructureToPtr(_SplitBookImg1, _BookPointData3, true);
                 Marshal.StructureToPtr(_SplitBookImg2, _BookPointData4, true);
-                _BookResult = LibProcessWifiInterface.ALRAVO_GetSplitBook(_BookImg, _BookPointData3, _BookPointData4, _BookPointData1, _BookPointData2);
+                _BookResult = LibProcessWifiInterface.BHYF_GetSplitBook(_BookImg, _BookPointData3, _BookPointData4, _BookPointData1, _BookPointData2);
                 if (_BookResult > 0)
                 {
                     _SplitBookImg1 = (LibProcessWifiInterface.SImage)Marshal.PtrToStructure(_BookPointData3, typeof(LibProcessWifiInterface.SImage));
@@ -1511,8 +1511,8 @@ namespace BWireless
                     Marshal.StructureToPtr(_BookOptimizeImg2, _BookOptimizeImgPoint2, true);
                     // The optimize results are not checked. Whatever sizes the library writes
                     // back, including zero, are passed on to the handler.
-                    LibProcessWifiInterface.ALRAVO_OptimizeBook(_SplitBookImg1, _BookOptimizeImgPoint1, 1, 1);
-                    LibProcessWifiInterface.ALRAVO_OptimizeBook(_SplitBookImg2, _BookOptimizeImgPoint2, 1, 1);
+                    LibProcessWifiInterface.BHYF_OptimizeBook(_SplitBookImg1, _BookOptimizeImgPoint1, 1, 1);
+                    LibProcessWifiInterface.BHYF_OptimizeBook(_SplitBookImg2, _BookOptimizeImgPoint2, 1, 1);
                     _BookOptimizeImg1 = (LibProcessWifiInterface.SImage)Marshal.PtrToStructure(_BookOptimizeImgPoint1, typeof(LibProcessWifiInterface.SImage));
                     _BookOptimizeImg2 = (LibProcessWifiInterface.SImage)Marshal.PtrToStructure(_BookOptimizeImgPoint2, typeof(LibProcessWifiInterface.SImage));
                     Marshal.FreeHGlobal(_BookOptimizeImgPoint1);
