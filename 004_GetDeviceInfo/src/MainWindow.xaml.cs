@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
+using OneKeyStartServer;
 
 namespace GetDeviceInfo
 {
@@ -66,7 +67,8 @@ namespace GetDeviceInfo
         {
             if (Cmb_Devicelist.Items.Count > 0)
             {
-                
+                Clipboard.SetText("设备:" + Cmb_Devicelist.SelectedItem + "\nPID:" + Lable_PID.Content + "\nVID:" + Lable_VID.Content
+                    + "\n固件版本:" + Label_BinVersion.Content + "\n图像输出:" + Lable_ImageOutput.Content + "\n授权:" + Label_SNCheck.Content);
             }
         }
 

@@ -181,7 +181,7 @@ namespace OneKeyStartServer
 
                 // run.exe next to the service is what gets launched. TargetSoftPath only has to be
                 // non-empty for the poll loop to proceed.
-                runpath = AppDomain.CurrentDomain.BaseDirectory + "run.exe";               
+                runpath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "run.exe");               
 
                 // Ends a thread left from an earlier start first, so only one loop polls the
                 // camera.
