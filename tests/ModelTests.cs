@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
 using Microsoft.Win32;
 using VideoGuider;
 using VideoPaint.Model;
@@ -29,6 +31,45 @@ namespace Tests
             Assert.Equal(Convert.ToBase64String(new byte[] { 0xCA, 0xB5, 0xCE, 0xEF, 0xD5, 0xB9, 0xCC, 0xA8 }), encoded);
             Assert.Equal("实物展台", Base64.DecodeBase64("gb2312", encoded));
             Assert.Equal(encoded, Base64.DecodeBase64("no-such-code-page", encoded));
+        }
+    }
+
+    /// <summary>BHCam's declarations against the BHYF_CamCtl stand-in.</summary>
+    public class BHCamTests
+    {
+        [Fact]
+        public void BHCam_ListsTheCamera_AndAPreviewDeliversFramesOfTheChosenSize()
+        {
+            int[] seen = null;
+            BHCam.pGotFrameCallBack gotFrame = (image, width, height, size) => { seen = new[] { width, height, size }; return 0; };
+            BHCam.BHCamInitData init = new BHCam.BHCamInitData { pGotFrameCallBackFunc = gotFrame };
+            IntPtr pInit = Marshal.AllocHGlobal(Marshal.SizeOf(init));
+            Marshal.StructureToPtr(init, pInit, false);
+            IntPtr devices = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BHCam.BHCamDeviceData)) * 8);
+            IntPtr frame = Marshal.AllocHGlobal(640 * 480 * 3);
+            try
+            {
+                Assert.Equal(1, BHCam.BHYF_Camctl_Init(pInit));
+                Assert.Equal(1, BHCam.BHYF_Camctl_GetDeviceList(devices, 8));
+                Assert.Equal("USB Document Camera", ((BHCam.BHCamDeviceData)Marshal.PtrToStructure(devices, typeof(BHCam.BHCamDeviceData))).m_u8DeviceName);
+
+                Assert.Equal(1, BHCam.BHYF_Camctl_StartPreview(0, 2));
+                DateTime end = DateTime.Now.AddSeconds(5);
+                while (seen == null && DateTime.Now < end) Thread.Sleep(20);
+                Assert.Equal(new[] { 640, 480, 640 * 480 * 3 }, seen);
+                int width = 0, height = 0, size = 0;
+                Assert.Equal(1, BHCam.BHYF_Camctl_QueryFrame(frame, ref width, ref height, ref size));
+                Assert.Equal(new[] { 640, 480, 640 * 480 * 3 }, new[] { width, height, size });
+                BHCam.BHYF_Camctl_StopPreview();
+            }
+            finally
+            {
+                BHCam.BHYF_Camctl_Dispose();
+                GC.KeepAlive(gotFrame);
+                Marshal.FreeHGlobal(frame);
+                Marshal.FreeHGlobal(devices);
+                Marshal.FreeHGlobal(pInit);
+            }
         }
     }
 
