@@ -223,13 +223,15 @@ namespace Tests
             {
                 Open(320, 240);
                 bw.CutsPointEnable = true;
-                WaitFor(() => !bw.CutsPointEnable);
+                WaitFor(() => paperEnd != null);
+                Assert.False(bw.CutsPointEnable);
                 Assert.Equal(15, paper.Count);
                 Assert.Equal(new[] { 80, 60, 239, 179 }, new[] { paper[0].i_Left_x, paper[0].i_Left_y, paper[0].i_Right_x, paper[0].i_Right_y });
                 Assert.Equal(new[] { 160, 120, 160 * 120 * 3, 230 }, paperEnd);
 
                 bw.BookCutsPointEnable = true;
-                WaitFor(() => !bw.BookCutsPointEnable);
+                WaitFor(() => bookEnd != null);
+                Assert.False(bw.BookCutsPointEnable);
                 Assert.Equal(12, book.Count);
                 Assert.Equal(160, book[0].i_Left_x);
                 Assert.Equal(new[] { 80, 120, 80, 120 }, bookEnd);
