@@ -48,13 +48,6 @@ namespace Tests
             return client;
         }
 
-        static void WaitFor(Func<bool> condition, int milliseconds = 10000)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (!condition() && DateTime.Now < end) Thread.Sleep(20);
-            Assert.True(condition());
-        }
-
         void Open(int width, int height)
         {
             Assert.True(bw.OpenPreview(new Resolution { Width = width, Height = height }).Result);
@@ -80,7 +73,7 @@ namespace Tests
         {
             Assert.Equal("打开摄像头失败！错误代码:2", bw.OpenPreview(new Resolution { Width = 100, Height = 100 }).ErrorMessage);
             Open(320, 240);
-            WaitFor(() => frames >= 2);
+            Assert.True(TestDir.WaitFor(() => frames >= 2));
             Assert.Equal(320 * 240 * 3, lastLength);
             Assert.Equal(320, bw.CurrentFrameWidth);
             Assert.Equal(240, lastHeight);
@@ -95,7 +88,7 @@ namespace Tests
             Assert.Equal(held, frames);
             bw.Pause = false;
             bw.TempPause = false;
-            WaitFor(() => frames > held);
+            Assert.True(TestDir.WaitFor(() => frames > held));
 
             Assert.True(bw.ClosePreview().Result);
             Thread.Sleep(400);
@@ -161,7 +154,7 @@ namespace Tests
             bw.SentHeartBeatMsgWithOutBack();
             Assert.True(bw.OpenLog(1).Result);
             Assert.True(bw.CloseLog().Result);
-            WaitFor(() => shown.ToString().Contains("\"RemoteLogIP\":\"OFF\""));
+            Assert.True(TestDir.WaitFor(() => shown.ToString().Contains("\"RemoteLogIP\":\"OFF\"")));
             Assert.Equal(2, Occurrences(shown.ToString(), "KeepAlive"));
             Assert.Contains("\"Debug\":1}", shown.ToString());
 
@@ -198,11 +191,11 @@ namespace Tests
             int reopen = 0;
             bw.RemoteReOpenDevice += () => Interlocked.Increment(ref reopen);
             Open(320, 240);
-            WaitFor(() => frames >= 1);
+            Assert.True(TestDir.WaitFor(() => frames >= 1));
             Thread.Sleep(2000);
             Assert.Equal(0, reopen);
             camera.DropConnections();
-            WaitFor(() => reopen > 0, 12000);
+            Assert.True(TestDir.WaitFor(() => reopen > 0, 12000));
         }
 
         [Fact]
@@ -223,14 +216,14 @@ namespace Tests
             {
                 Open(320, 240);
                 bw.CutsPointEnable = true;
-                WaitFor(() => paperEnd != null);
+                Assert.True(TestDir.WaitFor(() => paperEnd != null));
                 Assert.False(bw.CutsPointEnable);
                 Assert.Equal(15, paper.Count);
                 Assert.Equal(new[] { 80, 60, 239, 179 }, new[] { paper[0].i_Left_x, paper[0].i_Left_y, paper[0].i_Right_x, paper[0].i_Right_y });
                 Assert.Equal(new[] { 160, 120, 160 * 120 * 3, 230 }, paperEnd);
 
                 bw.BookCutsPointEnable = true;
-                WaitFor(() => bookEnd != null);
+                Assert.True(TestDir.WaitFor(() => bookEnd != null));
                 Assert.False(bw.BookCutsPointEnable);
                 Assert.Equal(12, book.Count);
                 Assert.Equal(160, book[0].i_Left_x);

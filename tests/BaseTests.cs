@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Threading;
 using BBase;
 using CLog;
 using Xunit;
@@ -18,6 +19,14 @@ namespace Tests
             string dir = Path.Combine(Path.GetTempPath(), "suite-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
+        }
+
+        /// <summary>Polls the condition until it holds or the time runs out; returns whether it held.</summary>
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 10000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!condition() && DateTime.Now < end) Thread.Sleep(20);
+            return condition();
         }
     }
 

@@ -54,8 +54,7 @@ namespace Tests
                 Assert.Equal("USB Document Camera", ((BHCam.BHCamDeviceData)Marshal.PtrToStructure(devices, typeof(BHCam.BHCamDeviceData))).m_u8DeviceName);
 
                 Assert.Equal(1, BHCam.BHYF_Camctl_StartPreview(0, 2));
-                DateTime end = DateTime.Now.AddSeconds(5);
-                while (seen == null && DateTime.Now < end) Thread.Sleep(20);
+                Assert.True(TestDir.WaitFor(() => seen != null, 5000));
                 Assert.Equal(new[] { 640, 480, 640 * 480 * 3 }, seen);
                 int width = 0, height = 0, size = 0;
                 Assert.Equal(1, BHCam.BHYF_Camctl_QueryFrame(frame, ref width, ref height, ref size));

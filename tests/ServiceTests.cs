@@ -39,8 +39,7 @@ namespace Tests
             {
                 manage.CheckCameraButtonStateCycleStart();
                 File.AppendAllText(file, "press 0 7\npress 1 5\npress 1 2\n");
-                DateTime end = DateTime.Now.AddSeconds(5);
-                while (DateTime.Now < end && pressed.Count < 2) Thread.Sleep(20);
+                Assert.True(TestDir.WaitFor(() => pressed.Count >= 2, 5000));
                 manage.CheckCameraButtonStateCycleStop();
                 Thread.Sleep(300);
                 lock (pressed) Assert.Equal(new byte[] { 5, 2 }, pressed);
@@ -102,8 +101,7 @@ namespace Tests
                 udp.Close();
                 int pid = int.Parse(File.ReadAllText(Path.Combine(Dir, "service.lock")).Trim());
                 Process.Start("kill", pid.ToString()).WaitForExit();
-                DateTime end = DateTime.Now.AddSeconds(10);
-                while (DateTime.Now < end && Directory.Exists("/proc/" + pid)) Thread.Sleep(50);
+                TestDir.WaitFor(() => !Directory.Exists("/proc/" + pid));
             }
         }
 
@@ -120,8 +118,7 @@ namespace Tests
                 Assert.Equal(0, service.Starts());
                 service.Press(2);
                 Assert.Equal("[KEY2/]", service.NextDatagram());
-                DateTime end = DateTime.Now.AddSeconds(5);
-                while (DateTime.Now < end && service.Starts() == 0) Thread.Sleep(50);
+                Assert.True(TestDir.WaitFor(() => service.Starts() > 0, 5000));
                 Assert.Equal(1, service.Starts());
             }
         }
@@ -133,8 +130,7 @@ namespace Tests
             {
                 service.Press(1);
                 Assert.Equal("[KEY1/]", service.NextDatagram());
-                DateTime end = DateTime.Now.AddSeconds(5);
-                while (DateTime.Now < end && service.Starts() == 0) Thread.Sleep(50);
+                Assert.True(TestDir.WaitFor(() => service.Starts() > 0, 5000));
                 Assert.Equal(1, service.Starts());
             }
         }

@@ -31,6 +31,7 @@ namespace WifiCamera
         List<TcpClient> images = new List<TcpClient>(), keys = new List<TcpClient>(), all = new List<TcpClient>();
         volatile bool running, previewing;
         int width, height, errorCode;
+        readonly object sizeLock = new object();
 
         public WifiCamera(string name, int vid, int pid, string sn)
         {
@@ -128,7 +129,7 @@ namespace WifiCamera
                 case "SetDeviceRes":
                     int w = (int)request["Width"], h = (int)request["Height"];
                     if (!Resolutions.Any(r => r[0] == w && r[1] == h)) { result = 2; break; }
-                    lock (props) { width = w; height = h; }
+                    lock (sizeLock) { width = w; height = h; }
                     if (method == "OpenPreview") previewing = true;
                     break;
                 case "ClosePreview":
@@ -175,7 +176,7 @@ namespace WifiCamera
                 if (previewing)
                 {
                     int w, h;
-                    lock (props) { w = width; h = height; }
+                    lock (sizeLock) { w = width; h = height; }
                     if (frame.Length != 8 + w * h * 3 || BitConverter.ToInt32(frame, 0) != w) frame = Page(w, h);
                     Send(images, frame);
                 }
