@@ -59,8 +59,9 @@ namespace Tests
             public string Dir = TestDir.Make();
             string cameras;
             UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 19930));
+            const string Camera = "camera 1234 5678 0100 MJPG Visual Presenter\n";
 
-            public ServiceRun()
+            public ServiceRun(bool withCamera = true)
             {
                 foreach (string name in new[] { "OneKeyStartServer.exe", "OneKeyStartServer.exe.config", "Cjwdev.WindowsApi.dll", "libLibProcess.so" })
                 {
@@ -69,7 +70,7 @@ namespace Tests
                 File.WriteAllText(Path.Combine(Dir, "run.exe"), "#!/bin/sh\necho started >> \"$(dirname \"$0\")/started.txt\"\n");
                 Process.Start("chmod", "+x \"" + Path.Combine(Dir, "run.exe") + "\"").WaitForExit();
                 cameras = Path.Combine(Dir, "cameras.txt");
-                File.WriteAllText(cameras, "camera 1234 5678 0100 MJPG Visual Presenter\n");
+                File.WriteAllText(cameras, withCamera ? Camera : "");
                 ProcessStartInfo info = new ProcessStartInfo("mono-service", "-l:service.lock -d:\"" + Dir + "\" OneKeyStartServer.exe");
                 info.UseShellExecute = false;
                 info.WorkingDirectory = Dir;
@@ -77,6 +78,11 @@ namespace Tests
                 info.EnvironmentVariables["MONO_IOMAP"] = "all";
                 Process.Start(info).WaitForExit();
                 udp.Client.ReceiveTimeout = 10000;
+            }
+
+            public void PlugIn()
+            {
+                File.AppendAllText(cameras, Camera);
             }
 
             public void Press(int code)
@@ -132,6 +138,18 @@ namespace Tests
                 Assert.Equal("[KEY1/]", service.NextDatagram());
                 Assert.True(TestDir.WaitFor(() => service.Starts() > 0, 5000));
                 Assert.Equal(1, service.Starts());
+            }
+        }
+
+        [Fact]
+        public void ACameraPluggedInAfterTheStart_IsFoundAndPolled()
+        {
+            using (ServiceRun service = new ServiceRun(false))
+            {
+                Thread.Sleep(2000);
+                service.PlugIn();
+                service.Press(1);
+                Assert.Equal("[KEY1/]", service.NextDatagram());
             }
         }
     }

@@ -19,7 +19,39 @@ namespace OneKeyStartServer
         /// <summary>
         /// 最近一次 GetAllTheDevice 找到的相机
         /// </summary>
-        public SPHCam.T_SPHCamDeviceData[] SPHCamDeviceList = new SPHCam.T_SPHCamDeviceData[0];
+        public DeviceList SPHCamDeviceList = new DeviceList(new SPHCam.T_SPHCamDeviceData[0]);
+
+        /// <summary>
+        /// 相机列表：Length 为找到的相机数；越界的项是一条空记录（打开失败），服务没有相机时据此重试
+        /// </summary>
+        public class DeviceList
+        {
+            private SPHCam.T_SPHCamDeviceData[] Devices;
+            private SPHCam.T_SPHCamDeviceData Empty;
+
+            public DeviceList(SPHCam.T_SPHCamDeviceData[] devices)
+            {
+                Devices = devices;
+            }
+
+            public int Length
+            {
+                get { return Devices.Length; }
+            }
+
+            public ref SPHCam.T_SPHCamDeviceData this[int index]
+            {
+                get
+                {
+                    if (index < Devices.Length)
+                    {
+                        return ref Devices[index];
+                    }
+                    Empty = new SPHCam.T_SPHCamDeviceData();
+                    return ref Empty;
+                }
+            }
+        }
 
         private int CurrentIndex = 0;
         private volatile bool ButtonCheckRunning = false;
@@ -67,7 +99,7 @@ namespace OneKeyStartServer
                 names.Add(devices[i].m_u8DeviceName);
             }
             Marshal.FreeHGlobal(buffer);
-            SPHCamDeviceList = devices;
+            SPHCamDeviceList = new DeviceList(devices);
             return names;
         }
 
