@@ -251,24 +251,62 @@ namespace Tests
 
     public class ImageParseTests
     {
-        [Fact]
-        public void Update_JoinsAFrameSplitOverChunks()
+        static readonly byte[] head = Encoding.Default.GetBytes("Content-type: image/jpeg\n\n");
+        static readonly byte[] boundary = Encoding.Default.GetBytes("\n--arflebarfle\n");
+
+        static byte[] Frame(char first)
         {
             byte[] frame = new byte[1508];
             new byte[] { 0xff, 0xd8, 0xff, 0xe0, 0x00, 0x21, 0x41, 0x56 }.CopyTo(frame, 0);
-            for (int i = 8; i < frame.Length; i++) frame[i] = (byte)('a' + i % 26);
-            byte[] head = Encoding.Default.GetBytes("Content-type: image/jpeg\n\n");
-            byte[] boundary = Encoding.Default.GetBytes("\n--arflebarfle\n");
+            for (int i = 8; i < frame.Length; i++) frame[i] = (byte)(first + i % 26);
+            return frame;
+        }
 
+        static List<byte[]> Parse(out ImageParse parse)
+        {
             List<byte[]> got = new List<byte[]>();
-            ImageParse parse = new ImageParse();
+            parse = new ImageParse();
             parse.GotFrame += (buffer, size) => got.Add(buffer.Take(size).ToArray());
+            return got;
+        }
+
+        [Fact]
+        public void Update_JoinsAFrameSplitOverChunks()
+        {
+            byte[] frame = Frame('a');
+            ImageParse parse;
+            List<byte[]> got = Parse(out parse);
             parse.Update(head.Concat(frame.Take(600)).ToArray(), head.Length + 600);
             parse.Update(frame.Skip(600).Take(600).ToArray(), 600);
             Assert.Empty(got);
             parse.Update(frame.Skip(1200).Concat(boundary).ToArray(), frame.Length - 1200 + boundary.Length);
             Assert.Single(got);
             Assert.Equal(frame, got[0]);
+        }
+
+        [Fact]
+        public void Update_KeepsAChunkStartingWithTheHeader_AndIgnoresBytesPastTheLength()
+        {
+            byte[] first = Frame('a'), second = Frame('A');
+            ImageParse parse;
+            List<byte[]> got = Parse(out parse);
+            parse.Update(first.Take(600).ToArray(), 600);
+            parse.Update(first.Skip(600).Concat(boundary).ToArray(), first.Length - 600 + boundary.Length);
+            Assert.Single(got);
+            Assert.Equal(first, got[0]);
+
+            // One receive buffer reused: a whole part, then shorter reads that leave its tail behind.
+            byte[] buffer = new byte[4096];
+            byte[] part = head.Concat(first).Concat(boundary).ToArray();
+            part.CopyTo(buffer, 0);
+            parse.Update(buffer, part.Length);
+            head.Concat(second.Take(600)).ToArray().CopyTo(buffer, 0);
+            parse.Update(buffer, head.Length + 600);
+            second.Skip(600).Concat(boundary).ToArray().CopyTo(buffer, 0);
+            parse.Update(buffer, second.Length - 600 + boundary.Length);
+            Assert.Equal(3, got.Count);
+            Assert.Equal(first, got[1]);
+            Assert.Equal(second, got[2]);
         }
     }
 }

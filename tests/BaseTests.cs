@@ -63,7 +63,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Log_WritesAtOrAboveTheLevel_AndUndefineAlways()
+        public void Log_WritesAtOrAboveTheLevel_AndUndefineAlways_UntilDisabled()
         {
             string dir = TestDir.Make();
             Log log = new Log(dir, LevelData.Warning);
@@ -77,6 +77,11 @@ namespace Tests
             Assert.Contains("——[Error]高级别\r\n", text);
             Assert.Contains("——[Undefine]无级别\r\n", text);
             Assert.DoesNotContain("低级别", text);
+
+            log.IsEnable = false;
+            log.SysLogerWiter("已关闭", LevelData.Error);
+            log.SysLogerWiter("已关闭无级别");
+            Assert.DoesNotContain("已关闭", File.ReadAllText(DayFile(dir), Encoding.Default));
         }
 
         [Fact]

@@ -640,47 +640,12 @@ namespace BWireless
             }
             if (TcpControl == null) { return null; }
             if (TcpControl.IsConnected == false) { return null; }
-            // Resolutions are cached in the registry per Wi-Fi name. Whenever the device is asked,
-            // the filtered list is written back under that name.
-            List<Resolution> reglist = ReadResFromReg(wifiname);
-            if (reglist == null)
+            try
             {
-                BWireless.Json.GetDeviceRes jsonGetDeviceRes = new Json.GetDeviceRes();
-                jsonGetDeviceRes.Method = "GetDeviceRes";
-                jsonGetDeviceRes.Name = "USB Scan";
-                byte[] bmsg = TcpControl.SendAndRecive(JsonConvert.SerializeObject(jsonGetDeviceRes));
-                if (bmsg == null)
-                {
-                    return null;
-                }
-                string msg;
-                msg = Encoding.Default.GetString(bmsg);
-                msg = msg.Trim();
-                msg = msg.Replace("\n", "");
-                msg = msg.Replace("\t", "");
-                if (msg == string.Empty)
-                {
-                    return null;
-                }
-                Res_GetDeviceRes JsonResult_GetDeviceRes = (Res_GetDeviceRes)JsonConvert.DeserializeObject(msg.Trim(), typeof(Res_GetDeviceRes));
-                if (JsonResult_GetDeviceRes.Result != 0)
-                {
-                    return null;
-                }
-                reglist = new List<Resolution>();
-                foreach (Res res in JsonResult_GetDeviceRes.Resolution)
-                {
-                    if ((res.Width <= 3840) & (res.Height < 2880))
-                    {
-                        reglist.Add(new Resolution { Width = res.Width, Height = res.Height });
-                    }
-                }
-                saveResToReg(reglist, wifiname);
-                return reglist;
-            }
-            else
-            {
-                if (reglist.Count == 0)
+                // Resolutions are cached in the registry per Wi-Fi name. Whenever the device is asked,
+                // the filtered list is written back under that name.
+                List<Resolution> reglist = ReadResFromReg(wifiname);
+                if (reglist == null)
                 {
                     BWireless.Json.GetDeviceRes jsonGetDeviceRes = new Json.GetDeviceRes();
                     jsonGetDeviceRes.Method = "GetDeviceRes";
@@ -704,6 +669,7 @@ namespace BWireless
                     {
                         return null;
                     }
+                    reglist = new List<Resolution>();
                     foreach (Res res in JsonResult_GetDeviceRes.Resolution)
                     {
                         if ((res.Width <= 3840) & (res.Height < 2880))
@@ -716,9 +682,50 @@ namespace BWireless
                 }
                 else
                 {
-                    return reglist;
-                }
+                    if (reglist.Count == 0)
+                    {
+                        BWireless.Json.GetDeviceRes jsonGetDeviceRes = new Json.GetDeviceRes();
+                        jsonGetDeviceRes.Method = "GetDeviceRes";
+                        jsonGetDeviceRes.Name = "USB Scan";
+                        byte[] bmsg = TcpControl.SendAndRecive(JsonConvert.SerializeObject(jsonGetDeviceRes));
+                        if (bmsg == null)
+                        {
+                            return null;
+                        }
+                        string msg;
+                        msg = Encoding.Default.GetString(bmsg);
+                        msg = msg.Trim();
+                        msg = msg.Replace("\n", "");
+                        msg = msg.Replace("\t", "");
+                        if (msg == string.Empty)
+                        {
+                            return null;
+                        }
+                        Res_GetDeviceRes JsonResult_GetDeviceRes = (Res_GetDeviceRes)JsonConvert.DeserializeObject(msg.Trim(), typeof(Res_GetDeviceRes));
+                        if (JsonResult_GetDeviceRes.Result != 0)
+                        {
+                            return null;
+                        }
+                        foreach (Res res in JsonResult_GetDeviceRes.Resolution)
+                        {
+                            if ((res.Width <= 3840) & (res.Height < 2880))
+                            {
+                                reglist.Add(new Resolution { Width = res.Width, Height = res.Height });
+                            }
+                        }
+                        saveResToReg(reglist, wifiname);
+                        return reglist;
+                    }
+                    else
+                    {
+                        return reglist;
+                    }
 
+                }
+            }
+            catch (Exception)
+            {
+                return null;
             }
         }
 
@@ -920,6 +927,10 @@ namespace BWireless
                 }
                 Res_GetVideoProp_Saturation JsonResult_GetVideoProp = (Res_GetVideoProp_Saturation)JsonConvert.DeserializeObject(msg.Trim(), typeof(Res_GetVideoProp_Saturation));
                 if (JsonResult_GetVideoProp == null)
+                {
+                    return null;
+                }
+                if (JsonResult_GetVideoProp.Result != 0)
                 {
                     return null;
                 }
@@ -1589,10 +1600,11 @@ namespace BWireless
             {
                 return null;
             }
+            RegistryKey SonKey = null;
             try
             {
                 RegistryKey RootKey = Registry.CurrentUser;
-                RegistryKey SonKey = RootKey.OpenSubKey("SOFTWARE\\ALRAVO\\BWireless");
+                SonKey = RootKey.OpenSubKey("SOFTWARE\\ALRAVO\\BWireless");
                 if (SonKey == null)
                 {
                     return null;
@@ -1635,6 +1647,10 @@ namespace BWireless
             catch (Exception)
             {
                 return null;
+            }
+            finally
+            {
+                if (SonKey != null) { SonKey.Close(); }
             }
         }
         /// <summary>

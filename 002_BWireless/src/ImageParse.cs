@@ -59,8 +59,8 @@ namespace BWireless
         Stopwatch sw = new Stopwatch();
 
         /// <summary>
-        /// Called once per received chunk. Lenght is the count of valid bytes, but the marker
-        /// searches scan the whole array, so bytes past Lenght can still match.
+        /// Called once per received chunk. Lenght is the count of valid bytes; a marker found past
+        /// it is stale data of an earlier chunk and counts as absent.
         /// </summary>
         public void Update(byte[] buffer, int Lenght)
         {
@@ -73,12 +73,12 @@ namespace BWireless
                 throw new Exception("存储缓存溢出！");
             }
             int offset = GetTargetBytePoint(buffer, JpegHead);
-            // A header at offset 0 is treated as absent because the test is "> 0", so such a chunk
-            // falls to the no-header branch.
-            if (offset > 0)
+            if (offset + JpegHead.Length > Lenght) { offset = -1; }
+            if (offset >= 0)
             {
                 int jpegEndoffset = GetTargetBytePoint(buffer, Boundary);
-                if (jpegEndoffset > 0)
+                if (jpegEndoffset + Boundary.Length > Lenght) { jpegEndoffset = -1; }
+                if (jpegEndoffset >= 0)
                 {
                     // Header and boundary in one chunk: the frame is complete, and whatever is
                     // being assembled is replaced.
@@ -118,7 +118,8 @@ namespace BWireless
             else //数据中没有Jpeg头
             {
                 int jpegEndoffset = GetTargetBytePoint(buffer, Boundary);
-                if (jpegEndoffset > 0)
+                if (jpegEndoffset + Boundary.Length > Lenght) { jpegEndoffset = -1; }
+                if (jpegEndoffset >= 0)
                 {
                     // A boundary with nothing being assembled means a partial frame with no
                     // header, so it is dropped.
@@ -244,19 +245,20 @@ namespace BWireless
         /// </summary>
         private void UpdateFrame(byte[] buffer,int size)
         {
+            // The frame has ended whether or not it is raised, so the next chunk starts a new one.
+            BufferIdx = 0;
             if (Pasue == true) { return; }
             try
             {
                 if (m_gotframe_event != null)
                 {
                     // Frames of 1000 bytes or less, or ones not starting with the header, are not
-                    // raised, and BufferIdx is left as it is.
+                    // raised.
                     if (size > 1000) //一帧数据中要包含1000byte以上的数据量
                     {
                         if (IsStartedWithTargetByte(buffer, JpegHead))//一帧数据是以JpegHead开头
                         {
                             m_gotframe_event(buffer, size);
-                            BufferIdx = 0;
                         }
                     }
                 }

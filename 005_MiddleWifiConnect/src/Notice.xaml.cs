@@ -237,6 +237,7 @@ namespace MiddleWifiConnect
                             {
                                 spath = vp.GetValue("VideoPaintWireless").ToString();
                             }
+                            if (vp != null) { vp.Close(); }
                         }
                         // Only an existing file is started, and this window closes after launching
                         // it.
@@ -274,7 +275,7 @@ namespace MiddleWifiConnect
                 }
                 else
                 {
-                    bm.ConnectToWifi(wf, pawlab.Content.ToString());
+                    bm.ConnectToWifi(wf, this.password.Password);
                 }
                 // Unlike the first attempt, the retry checks WifiConnected directly instead of
                 // waiting for another ReceivedInfo event.
@@ -304,6 +305,7 @@ namespace MiddleWifiConnect
                         {
                             spath = vp.GetValue("VideoPaintWireless").ToString();
                         }
+                        if (vp != null) { vp.Close(); }
                     }
                     if (spath != string.Empty && File.Exists(spath))
                     {
@@ -373,8 +375,8 @@ namespace MiddleWifiConnect
                 if (color != null && color.GetValue(key) != null)
                 {
                     strKey = color.GetValue(key).ToString();
-                    color.Close();
                 }
+                if (color != null) { color.Close(); }
                 return strKey;
             }
             catch (Exception)

@@ -137,7 +137,7 @@ namespace OneKeyStartServer
         /// 创建文件映射
         /// </summary>
         [DllImport("kernel32", SetLastError = true)]
-        public static extern IntPtr CreateFileMapping(IntPtr hFile, IntPtr lpAttributes, PageAccess flProtect, int dwMaximumSizeLow, int dwMaximumSizeHigh, string lpName);
+        public static extern IntPtr CreateFileMapping(IntPtr hFile, IntPtr lpAttributes, PageAccess flProtect, int dwMaximumSizeHigh, int dwMaximumSizeLow, string lpName);
 
         /// <summary>
         /// 映射文件到内存

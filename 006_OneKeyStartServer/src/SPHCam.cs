@@ -325,6 +325,7 @@ namespace OneKeyStartServer
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_Init();
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_Init();
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -342,18 +343,22 @@ namespace OneKeyStartServer
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_OpenDevice(PSPHCamDeviceData pSPHCamDeviceData， PSPHCamDeviceInitParam pSPHCamDeviceInitParam);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_OpenDevice(ref T_SPHCamDeviceData pSPHCamDeviceData, ref T_SPHCamDeviceInitParam pSPHCamDeviceInitParam);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_GetSupportProperty(PSPHCamDeviceData pSPHCamDeviceData, PUINT32 pu32VideoSupportProp, PUINT32 pu32CameraSupportProp);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_GetSupportProperty(ref T_SPHCamDeviceData pSPHCamDeviceData, ref Int32 pu32VideoSupportProp, ref Int32 pu32CameraSupportProp);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_OpenDeviceEx(CSAPI_IN PSPHCamDeviceData pSPHCamDeviceData);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_OpenDeviceEx(ref T_SPHCamDeviceData pSPHCamDeviceData);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_CloseDevice(PSPHCamDeviceData pSPHCamDeviceData);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_CloseDevice(ref T_SPHCamDeviceData pSPHCamDeviceData);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -382,14 +387,17 @@ namespace OneKeyStartServer
         /// </summary>
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_SetResolution(CSAPI_IN PSPHCamDeviceData pSPHCamDeviceData, CSAPI_IN SPHCamResParam oSPHCamResParam, CSAPI_IN UINT16 u16ResType);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_SetResolution(ref T_SPHCamDeviceData pSPHCamDeviceData, T_SPHCamResParam oSPHCamResParam, ushort u16ResType);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_CaptureControl(PSPHCamDeviceData pSPHCamDeviceData, UINT16 u16Control);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_CaptureControl(ref T_SPHCamDeviceData pSPHCamDeviceData, UInt16 u16Control);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_SetFrameCaptureParam(CSAPI_IN PSPHCamDeviceData pSPHCamDeviceData, CSAPI_IN PSPHCamFrameCapParam pSPHCamFrameCapParam);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_SetFrameCaptureParam(ref T_SPHCamDeviceData pSPHCamDeviceData, ref T_SPHCamFrameCapParam pSPHCamFrameCapParam);
 
         /// <summary>
@@ -406,38 +414,47 @@ namespace OneKeyStartServer
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_SetDispParam(PSPHCamDeviceData pSPHCamDeviceData, PSPHCamDispParam pSPHCamDispParam);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_SetDispParam(ref T_SPHCamDeviceData pSPHCamDeviceData, ref T_SPHCamDispParam pSPHCamDispParam);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_SetCaptureParam(CSAPI_IN PSPHCamDeviceData pSPHCamDeviceData, CSAPI_IN PSPHCamCapParam pSPHCamCapParam);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_SetCaptureParam(ref T_SPHCamDeviceData pSPHCamDeviceData, ref T_SPHCamCapParam pSPHCamCapParam);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_CapturePhoto(PSPHCamDeviceData pSPHCamDeviceData);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_CapturePhoto(ref T_SPHCamDeviceData pSPHCamDeviceData);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_VideoPropGetRange(CSAPI_IN PSPHCamDeviceData pSPHCamDeviceData, CSAPI_IN UINT32 u32VideoProp, CSAPI_INOUT PSPHCamProperty pSPHCamProperty);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_VideoPropGetRange(ref T_SPHCamDeviceData pSPHCamDeviceData, uint u32VideoProp, ref T_SPHCamProperty pSPHCamProperty);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_VideoPropGet(CSAPI_IN PSPHCamDeviceData pSPHCamDeviceData, CSAPI_IN UINT32 u32VideoProp, CSAPI_INOUT PSPHCamProperty pSPHCamProperty);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_VideoPropGet(ref T_SPHCamDeviceData pSPHCamDeviceData, uint u32VideoProp, ref T_SPHCamProperty pSPHCamProperty);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_VideoPropSet(CSAPI_IN PSPHCamDeviceData pSPHCamDeviceData, UINT32 u32VideoProp, CSAPI_INOUT PSPHCamProperty pSPHCamProperty);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_VideoPropSet(ref T_SPHCamDeviceData pSPHCamDeviceData, uint u32VideoProp, ref T_SPHCamProperty pSPHCamProperty);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_CameraPropGetRange(CSAPI_IN PSPHCamDeviceData pSPHCamDeviceData, CSAPI_IN UINT32 u32CameraProp, CSAPI_INOUT PSPHCamProperty pSPHCamProperty);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_CameraPropGetRange(ref T_SPHCamDeviceData pSPHCamDeviceData, uint u32CameraProp, ref T_SPHCamProperty pSPHCamProperty);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_CameraPropGet(CSAPI_IN PSPHCamDeviceData pSPHCamDeviceData, CSAPI_IN UINT32 u32CameraProp, CSAPI_INOUT PSPHCamProperty pSPHCamProperty);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_CameraPropGet(ref T_SPHCamDeviceData pSPHCamDeviceData, uint u32CameraProp, ref T_SPHCamProperty pSPHCamProperty);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]
         //CSAPI_API bool MySPHCam_CameraPropSet(CSAPI_IN PSPHCamDeviceData pSPHCamDeviceData, UINT32 u32CameraProp, CSAPI_INOUT PSPHCamProperty pSPHCamProperty);
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_CameraPropSet(ref T_SPHCamDeviceData pSPHCamDeviceData, uint u32CameraProp, ref T_SPHCamProperty pSPHCamProperty);
 
         [DllImport("LibProcess.dll", CallingConvention = CallingConvention.Cdecl)]

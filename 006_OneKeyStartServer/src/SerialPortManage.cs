@@ -111,9 +111,9 @@ namespace OneKeyStartServer
             try
             {
                 
-                // The default name is set before the registry is read, so a valid SerialCOM value
-                // overrides it.
-                this.SerialCOM = "COM1";
+                // The name is cleared before the registry is read, so a valid SerialCOM value sets
+                // it and otherwise the first system port is used below.
+                this.SerialCOM = string.Empty;
 
                 // This call must run before the enable check, because it is what sets
                 // SerialEnable.
@@ -237,7 +237,7 @@ namespace OneKeyStartServer
                     // keeps the name set before this call.
                     if (COM.Trim().ToLower().StartsWith("com"))
                     {
-                        SerialCOM = COM.ToUpper();
+                        SerialCOM = COM.Trim().ToUpper();
                     }
                 }
 

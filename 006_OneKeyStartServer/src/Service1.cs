@@ -449,7 +449,9 @@ namespace OneKeyStartServer
 
                 if (myKey.GetValue(TargetSoftName) != null)
                 {
-                    return myKey.GetValue(TargetSoftName).ToString();
+                    string path = myKey.GetValue(TargetSoftName).ToString();
+                    myKey.Close();
+                    return path;
                 }
 
                 myKey.Close();
@@ -476,7 +478,9 @@ namespace OneKeyStartServer
                 }
                 if (myKey.GetValue(KeyName) != null)
                 {
-                    return myKey.GetValue(KeyName).ToString();
+                    string path = myKey.GetValue(KeyName).ToString();
+                    myKey.Close();
+                    return path;
                 }
 
                 myKey.Close();
@@ -512,6 +516,8 @@ namespace OneKeyStartServer
 
                 ApiDefinitions.CreateProcessAsUser(ptr, strAppPath, "", IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero
                     , null, ref si, out pi);
+                ApiDefinitions.CloseHandle(pi.hProcess);
+                ApiDefinitions.CloseHandle(pi.hThread);
 
                 if (ptr != IntPtr.Zero)
                 {

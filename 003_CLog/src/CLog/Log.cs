@@ -80,6 +80,8 @@ namespace CLog
         /// <param name="Filecontent"></param>
         private void LogWiter(string Filecontent)
         {
+            if (!IsEnable) { return; }
+            FileStream file = null;
             try
             {
                 string filepath;    //文件路径
@@ -89,7 +91,7 @@ namespace CLog
                 filepath = Path + @"\" + filename;
                 // OpenOrCreate keeps the existing day's file and the seek to the end appends;
                 // without that seek each write would overwrite the file from the start.
-                FileStream file = File.Open(filepath, FileMode.OpenOrCreate, FileAccess.Write);
+                file = File.Open(filepath, FileMode.OpenOrCreate, FileAccess.Write);
                 BinaryWriter filewiter = new BinaryWriter(file);
                 string Content = DateTime.Now.ToString("HH:mm:ss") + "——" + Filecontent + "\r\n";
                 byte[] filecontent = System.Text.Encoding.Default.GetBytes(Content);
@@ -99,6 +101,7 @@ namespace CLog
                 file.Close();
             }
             catch (Exception) { }
+            finally { if (file != null) { file.Close(); } }
         }
         /// <summary>
         /// 记录一条日志，并将log等级设置为Undefine

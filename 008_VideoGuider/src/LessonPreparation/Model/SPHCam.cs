@@ -23,18 +23,23 @@ namespace LessonPreparation.Model
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto)]
         public static extern IntPtr MySPHCam_GetLastErrMsg();
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_Init();
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
         public static extern int MySPHCam_Free();
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
         public static extern UInt16 MySPHCam_GetDeviceList(IntPtr pSPHCamDeviceBuf, UInt16 u16BufNum);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_OpenDevice(ref T_SPHCamDeviceData pSPHCamDeviceData, ref T_SPHCamDeviceInitParam pSPHCamDeviceInitParam);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_GetSupportProperty(ref T_SPHCamDeviceData pSPHCamDeviceData, ref int pu32VideoSupportProp, ref int pu32CameraSupportProp);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_OpenDeviceEx(ref T_SPHCamDeviceData pSPHCamDeviceData);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_CloseDevice(ref T_SPHCamDeviceData pSPHCamDeviceData);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr MySPHCam_GetDeviceHandle(ref T_SPHCamDeviceData pSPHCamDeviceData);
@@ -52,10 +57,13 @@ namespace LessonPreparation.Model
         /// frame rate array, is marshalled into the call.
         /// </summary>
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_SetResolution(ref T_SPHCamDeviceData pSPHCamDeviceData, T_SPHCamResParam oSPHCamResParam, UInt16 u16ResType);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_CaptureControl(ref T_SPHCamDeviceData pSPHCamDeviceData, UInt16 u16Control);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_SetFrameCaptureParam(ref T_SPHCamDeviceData pSPHCamDeviceData, ref T_SPHCamFrameCapParam pSPHCamFrameCapParam);
         /// <summary>
         /// The returned frame pointer is native memory; it is handed back through
@@ -66,22 +74,31 @@ namespace LessonPreparation.Model
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
         public static extern void MySPHCam_ReleaseFrame(ref T_SPHCamDeviceData pSPHCamDeviceData, IntPtr pFrameData);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_SetDispParam(ref T_SPHCamDeviceData pSPHCamDeviceData, ref T_SPHCamDispParam pSPHCamDispParam);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_SetCaptureParam(ref T_SPHCamDeviceData pSPHCamDeviceData, ref T_SPHCamCapParam pSPHCamCapParam);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_CapturePhoto(ref T_SPHCamDeviceData pSPHCamDeviceData);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_VideoPropGetRange(ref T_SPHCamDeviceData pSPHCamDeviceData, UInt32 u32VideoProp, ref T_SPHCamProperty pSPHCamProperty);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_VideoPropGet(ref T_SPHCamDeviceData pSPHCamDeviceData, UInt32 u32VideoProp, ref T_SPHCamProperty pSPHCamProperty);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_VideoPropSet(ref T_SPHCamDeviceData pSPHCamDeviceData, UInt32 u32VideoProp, ref T_SPHCamProperty pSPHCamProperty);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_CameraPropGetRange(ref T_SPHCamDeviceData pSPHCamDeviceData, UInt32 u32CameraProp, ref T_SPHCamProperty pSPHCamProperty);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_CameraPropGet(ref T_SPHCamDeviceData pSPHCamDeviceData, UInt32 u32CameraProp, ref T_SPHCamProperty pSPHCamProperty);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool MySPHCam_CameraPropSet(ref T_SPHCamDeviceData pSPHCamDeviceData, UInt32 u32CameraProp, ref T_SPHCamProperty pSPHCamProperty);
         [DllImport("LibProcess.dll", SetLastError = false, CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
         public static extern bool MySPHCam_GetCurrentLegalValue();
