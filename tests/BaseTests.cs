@@ -33,7 +33,7 @@ namespace Tests
     public class BBaseTests
     {
         [Fact]
-        public void LoggerManager_WritesTheDailyFile_AndClearupDeletesOnlyOldLogs()
+        public void LoggerManager_WritesTheDailyFileFromTwoThreads_AndClearupDeletesOnlyOldLogs()
         {
             string dir = TestDir.Make();
             string before = Environment.CurrentDirectory;
@@ -44,6 +44,15 @@ namespace Tests
             logger.WriteLog("相机已连接");
             string today = Path.Combine(dir, "Logs", DateTime.Now.ToString("yyyy.MM.dd") + ".txt");
             Assert.Contains("   相机已连接", File.ReadAllText(today));
+
+            ThreadStart writer = () => { for (int i = 0; i < 1000; i++) logger.WriteLog("线程" + Thread.CurrentThread.ManagedThreadId + "第" + i + "条"); };
+            Thread first = new Thread(writer), second = new Thread(writer);
+            first.Start(); second.Start(); first.Join(); second.Join();
+            string all = File.ReadAllText(today);
+            foreach (Thread t in new[] { first, second })
+            {
+                Assert.Contains("   线程" + t.ManagedThreadId + "第999条", all);
+            }
 
             string old = Path.Combine(dir, "Logs", "old.txt");
             File.WriteAllText(old, "x");

@@ -100,14 +100,15 @@ namespace Tests
         }
 
         [Fact]
-        public void Task2_CopiesTheSupportFilesIntoTheServiceFolder_InQueueOrder()
+        public void Task2_CopiesTheSupportFilesBesideTheProgramIntoTheServiceFolder_InQueueOrder()
         {
             string dir = TestDir.Make();
+            string support = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "support");
             Directory.CreateDirectory(Path.Combine(dir, "VP", "Service"));
-            Directory.CreateDirectory(Path.Combine(dir, "support"));
+            Directory.CreateDirectory(support);
             foreach (string name in SupportFiles)
             {
-                File.WriteAllText(Path.Combine(dir, "support", name), name);
+                File.WriteAllText(Path.Combine(support, name), name);
             }
             string before = Environment.CurrentDirectory;
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(AppPaths))
@@ -125,6 +126,7 @@ namespace Tests
             {
                 Environment.CurrentDirectory = before;
                 Registry.LocalMachine.DeleteSubKey(AppPaths, false);
+                Directory.Delete(support, true);
             }
             foreach (string name in SupportFiles)
             {
@@ -133,10 +135,27 @@ namespace Tests
         }
 
         [Fact]
-        public void Task2_ReportsErrorWithoutTheAppPathsEntry()
+        public void Task2_ReportsErrorWithoutTheAppPathsEntryOrItsPath_AndExceptionWithoutTheSupportFiles()
         {
             Registry.LocalMachine.DeleteSubKey(AppPaths, false);
             Assert.Equal("1:Error", Next(RunAll(new Task2())));
+
+            string dir = TestDir.Make();
+            Directory.CreateDirectory(Path.Combine(dir, "VP", "Service"));
+            try
+            {
+                Registry.LocalMachine.CreateSubKey(AppPaths).Close();
+                Assert.Equal("1:Error", Next(RunAll(new Task2())));
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(AppPaths))
+                {
+                    key.SetValue("", dir + @"/VP\VideoPaint.exe");
+                }
+                Assert.Equal("1:Exception", Next(RunAll(new Task2())));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKey(AppPaths, false);
+            }
         }
     }
 }

@@ -64,7 +64,8 @@ namespace BBase {
 					// Days is whole days only, so with logSaveTimeout 7 a file aged 7 days 23
 					// hours is kept and one aged 8 days is deleted.
 					if (deltaTime.Days > logSaveTimeout) {
-						File.Delete(fileName);
+						// A file that cannot be deleted now is kept for the next cleanup.
+						try { File.Delete(fileName); } catch (Exception) { }
 					}
 				}
 			} catch (Exception) {
@@ -91,7 +92,8 @@ namespace BBase {
 				string fileName = m_currentPath + DateTime.Now.ToString("yyyy.MM.dd") + ".txt";
 				string time = DateTime.Now.ToString("HH.mm.ss") + "--------------------------------------------------------------------------------";
 				message = time + Environment.NewLine + "   " + message + Environment.NewLine + Environment.NewLine;
-				File.AppendAllText(fileName, message);
+				// Threads share this one instance and file, so appends are taken one at a time.
+				lock (padlock) { File.AppendAllText(fileName, message); }
 			} catch (Exception) {
 				// The first write error disables logging for good, so one failed write silences
 				// every later message.

@@ -63,7 +63,9 @@ namespace Run
                 }
                 if (aimdir.GetValue(TargetSoftName) != null)
                 {
-                    return aimdir.GetValue(TargetSoftName).ToString();
+                    string path = aimdir.GetValue(TargetSoftName).ToString();
+                    aimdir.Close();
+                    return path;
                 }
                 aimdir.Close();
 

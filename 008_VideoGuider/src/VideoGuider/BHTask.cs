@@ -90,10 +90,10 @@ namespace VideoGuider
                         string serviceName = "OneKeyStart";
                         bool serviceInstalled = false;
                         int serviceInstallTime = 0;
-                        // At most two install attempts. serviceInstallTime counts the attempts,
-                        // and a nonzero count later forces an explicit start even if the service
-                        // is found.
-                        while ((!serviceInstalled) && (serviceInstallTime < 2))
+                        // At most two install attempts, and the services are checked once more
+                        // after the second. serviceInstallTime counts the attempts, and a nonzero
+                        // count later forces an explicit start even if the service is found.
+                        while ((!serviceInstalled) && (serviceInstallTime <= 2))
                         {
                             Thread.Sleep(200);//Sleep 200 ms
                             //1. 检测当前是否存在一键启动服务
@@ -109,6 +109,7 @@ namespace VideoGuider
                             //2.若不存在，则获取服务安装程序路径
                             if (!serviceInstalled)
                             {
+                                if (serviceInstallTime == 2) { break; }
                                 RegistryKey rKey = null;
                                 // The install script is located relative to the registered App
                                 // Paths entry. If the key is missing, the service cannot be
@@ -144,6 +145,7 @@ namespace VideoGuider
                                 // The loop waits for the script so the next pass sees the service
                                 // it registered.
                                 p.WaitForExit();
+                                p.Close();
                                 serviceInstallTime++;
                             }
 
@@ -171,7 +173,7 @@ namespace VideoGuider
                                 startInfo1.Verb = "runas";
                                 startInfo1.WindowStyle = ProcessWindowStyle.Hidden;
                                 startInfo1.FileName = "sc.exe";
-                                Process.Start(startInfo1).WaitForExit();
+                                using (Process sc1 = Process.Start(startInfo1)) { sc1.WaitForExit(); }
 
                                 ProcessStartInfo startInfo2 = new ProcessStartInfo();
                                 startInfo2.Arguments = "start OneKeyStart";
@@ -182,7 +184,7 @@ namespace VideoGuider
                                 // Each sc call is waited on so the result is reported only after
                                 // the service start has been issued. The exit codes are not
                                 // checked.
-                                Process.Start(startInfo2).WaitForExit();
+                                using (Process sc2 = Process.Start(startInfo2)) { sc2.WaitForExit(); }
 
                                 OnReceivedInfo("Seccess");
                                 return;
@@ -252,8 +254,8 @@ namespace VideoGuider
             }
         }
         /// <summary>
-        /// Registers the 32-bit and 64-bit MJPG decoders from the support folder below the current
-        /// directory, so the result depends on the working directory the app was started from.
+        /// Registers the 32-bit and 64-bit MJPG decoders from the support folder beside the program,
+        /// whatever working directory the app was started from.
         /// </summary>
         public void IStart()
         {
@@ -266,7 +268,7 @@ namespace VideoGuider
                         Thread.Sleep(2000);
 
                         //1. 注册support目录下的解码器插件
-                        string supportdllpath = Environment.CurrentDirectory + @"\support\";
+                        string supportdllpath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"support\");
                         Process dllProcess = new Process();
                         dllProcess.StartInfo.FileName = "Regsvr32.exe";
                         // "/s" suppresses the Regsvr32 dialogs. The path is quoted because it may
@@ -275,6 +277,7 @@ namespace VideoGuider
                         dllProcess.StartInfo.Arguments = "/s \"" + supportdllpath + "SPMJPGDec.dll\"";
                         dllProcess.Start();
                         dllProcess.WaitForExit();
+                        dllProcess.Close();
 
                         //2. 注册support目录下的64位解码器插件
                         Process dll64Process = new Process();
@@ -282,6 +285,7 @@ namespace VideoGuider
                         dll64Process.StartInfo.Arguments = "/s \"" + supportdllpath + "SPMJPGDec_X64.dll\"";
                         dll64Process.Start();
                         dll64Process.WaitForExit();
+                        dll64Process.Close();
 
                         //3. 完成当前任务，通知结果
                         OnReceivedInfo("Seccess");

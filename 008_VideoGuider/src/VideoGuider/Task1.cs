@@ -43,7 +43,8 @@ namespace VideoGuider
             try
             {
                 // The work runs on a background thread, so the catch around it only covers thread
-                // creation; exceptions inside the thread are not reported as "Exception".
+                // creation; inside the thread each tool launch catches its own failure and reports
+                // "Exception".
                 thread = new Thread(() =>
                    {
                        Thread.Sleep(1000);
@@ -61,10 +62,10 @@ namespace VideoGuider
                            // before the native call fills the buffer.
                            Marshal.StructureToPtr(_oSPHCamDeviceData, pSPHCamDeviceList_0, true);
                            u16DevNum_1 = SPHCam.MySPHCam_GetDeviceList(pSPHCamDeviceList_0, 16);
-                           // When no device is found this returns before FreeHGlobal, and the
-                           // early returns in the loop below do the same.
+                           // Every return below frees the buffer first.
                            if (0 == u16DevNum_1)
                            {
+                               Marshal.FreeHGlobal(pSPHCamDeviceList_0);
                                OnReceivedInfo("Error");
                                return;
                            }
@@ -106,7 +107,16 @@ namespace VideoGuider
                            startInfo1.FileName = currDirectory;//命令行工具（ 带绝对路径目录 ）
                            // Waits for the hardware rescan so the WMI query below sees the
                            // refreshed device states.
-                           Process.Start(startInfo1).WaitForExit();
+                           try
+                           {
+                               using (Process rescan = Process.Start(startInfo1)) { rescan.WaitForExit(); }
+                           }
+                           catch (Exception)
+                           {
+                               Marshal.FreeHGlobal(pSPHCamDeviceList_0);
+                               OnReceivedInfo("Exception");
+                               return;
+                           }
                            for (int i = 0; i < u16DevNum_1; i++)
                            {
                                // Reads record i at offset i times the record size, for example
@@ -138,10 +148,12 @@ namespace VideoGuider
                                            startInfo0.FileName = "sc.exe";
                                            try
                                            {
-                                               Process.Start(startInfo0).WaitForExit();
+                                               using (Process sc = Process.Start(startInfo0)) { sc.WaitForExit(); }
                                            }
                                            catch (Exception)
                                            {
+                                               Marshal.FreeHGlobal(pSPHCamDeviceList_0);
+                                               OnReceivedInfo("Exception");
                                                return;
                                            }
                                            //禁止开机启动
@@ -153,10 +165,12 @@ namespace VideoGuider
                                            startInfo2.FileName = "sc.exe";
                                            try
                                            {
-                                               Process.Start(startInfo2).WaitForExit();
+                                               using (Process sc = Process.Start(startInfo2)) { sc.WaitForExit(); }
                                            }
                                            catch (Exception)
                                            {
+                                               Marshal.FreeHGlobal(pSPHCamDeviceList_0);
+                                               OnReceivedInfo("Exception");
                                                return;
                                            }
                                            string[] id = (string[])obj["HardwareID"];
@@ -164,19 +178,20 @@ namespace VideoGuider
                                            // The driver is bound using only the first hardware ID,
                                            // with any quotes stripped so the argument stays a
                                            // single quoted token.
-                                           startInfo.Arguments = @"update " + deviceStr + "usbvideo.inf \"" + id[0].Replace("\"", "") + "\"";
+                                           startInfo.Arguments = @"update """ + currDirectory.Substring(0, currDirectory.LastIndexOf(@"\") + 1) + "usbvideo.inf\" \"" + id[0].Replace("\"", "") + "\"";
                                            startInfo.CreateNoWindow = true;
                                            startInfo.Verb = "runas";
                                            startInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                                           // This is a relative path, so it resolves against the
-                                           // working directory, not the devcon path found above.
-                                           startInfo.FileName = deviceStr + "devcon.exe";
+                                           // The devcon found above, with the inf beside it.
+                                           startInfo.FileName = currDirectory;
                                            try
                                            {
-                                               Process.Start(startInfo).WaitForExit();
+                                               using (Process sc = Process.Start(startInfo)) { sc.WaitForExit(); }
                                            }
                                            catch (Exception)
                                            {
+                                               Marshal.FreeHGlobal(pSPHCamDeviceList_0);
+                                               OnReceivedInfo("Exception");
                                                return;
                                            }
                                            num++;
