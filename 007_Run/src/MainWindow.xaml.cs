@@ -41,9 +41,10 @@ namespace Run
 
                 this.Close();
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
-                // Any failure, including a missing executable, still closes the launcher.
+                // Any failure, including a missing executable, is shown, then the launcher closes.
+                MessageBox.Show(ex.Message);
                 this.Close();
             }
         }

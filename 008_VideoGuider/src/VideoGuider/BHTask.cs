@@ -354,16 +354,19 @@ namespace VideoGuider
         public void IStart()
         {
 
+            ManagementObjectSearcher searchvideo = null;
+            ManagementObjectCollection videos = null;
             try
             {
-                ManagementObjectSearcher searchvideo = new ManagementObjectSearcher("select * from Win32_VideoController");
+                searchvideo = new ManagementObjectSearcher("select * from Win32_VideoController");
                 if (searchvideo == null)
                 {
                     OnReceivedInfo("Exception");
                     return;
                 }
                 int iCardCount = 0;
-                foreach (ManagementObject obj in searchvideo.Get())
+                videos = searchvideo.Get();
+                foreach (ManagementObject obj in videos)
                 {
                     iCardCount++;
                     // A controller with a null DriverVersion throws on ToString and is reported
@@ -386,6 +389,11 @@ namespace VideoGuider
             catch (Exception)
             {
                 OnReceivedInfo("Exception");
+            }
+            finally
+            {
+                if (videos != null) { videos.Dispose(); }
+                if (searchvideo != null) { searchvideo.Dispose(); }
             }
         }
 
