@@ -12,8 +12,7 @@ namespace OneKeyStartServer
     {
 
         /// <summary>
-        /// All forwarded commands go to this local UDP port. The key codes sent in
-        /// MainCycleThreadProcess use the literal 19930 instead, so keep the two equal.
+        /// All forwarded commands and key codes go to this local UDP port.
         /// </summary>
         private static int TargetSoftUDPPort = 19930;        
 
@@ -392,7 +391,7 @@ namespace OneKeyStartServer
                             }
 
                             UdpManage.UdpInit();
-                            UdpManage.UDPSendMessage("[KEY" + ret + "/]", 19930);
+                            UdpManage.UDPSendMessage("[KEY" + ret + "/]", TargetSoftUDPPort);
                             // Rotate_Right only selects the launch path. Every listed button type
                             // behaves the same.
                             CameraManage_RemoteButtonPressed(RemoteButtonType.Rotate_Right);
@@ -403,7 +402,7 @@ namespace OneKeyStartServer
                     if (ret != 0)
                     {
                         UdpManage.UdpInit();
-                        UdpManage.UDPSendMessage("[KEY" + ret + "/]", 19930);
+                        UdpManage.UDPSendMessage("[KEY" + ret + "/]", TargetSoftUDPPort);
                     }
 
                 }
