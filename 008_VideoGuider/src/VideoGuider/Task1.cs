@@ -52,20 +52,20 @@ namespace VideoGuider
                        // further down; any other major version gets "Error".
                        if (Environment.OSVersion.Version.Major == 6) //Win7 || Win10
                        {
-                           IntPtr pSPHCamDeviceList_0;
-                           UInt16 u16DevNum_1;
+                           IntPtr pSPHCamDeviceList;
+                           UInt16 u16DevNum;
                            SPHCam.T_SPHCamDeviceData _oSPHCamDeviceData = new SPHCam.T_SPHCamDeviceData();
                            // The buffer holds 16 device records, matching the count passed to
                            // GetDeviceList; with a 2056-byte record that is 32896 bytes.
-                           pSPHCamDeviceList_0 = Marshal.AllocHGlobal(Marshal.SizeOf(_oSPHCamDeviceData) * 16);
+                           pSPHCamDeviceList = Marshal.AllocHGlobal(Marshal.SizeOf(_oSPHCamDeviceData) * 16);
                            // Writes an empty record so the marshalled strings start out defined
                            // before the native call fills the buffer.
-                           Marshal.StructureToPtr(_oSPHCamDeviceData, pSPHCamDeviceList_0, true);
-                           u16DevNum_1 = SPHCam.MySPHCam_GetDeviceList(pSPHCamDeviceList_0, 16);
+                           Marshal.StructureToPtr(_oSPHCamDeviceData, pSPHCamDeviceList, true);
+                           u16DevNum = SPHCam.MySPHCam_GetDeviceList(pSPHCamDeviceList, 16);
                            // Every return below frees the buffer first.
-                           if (0 == u16DevNum_1)
+                           if (0 == u16DevNum)
                            {
-                               Marshal.FreeHGlobal(pSPHCamDeviceList_0);
+                               Marshal.FreeHGlobal(pSPHCamDeviceList);
                                OnReceivedInfo("Error");
                                return;
                            }
@@ -113,15 +113,15 @@ namespace VideoGuider
                            }
                            catch (Exception)
                            {
-                               Marshal.FreeHGlobal(pSPHCamDeviceList_0);
+                               Marshal.FreeHGlobal(pSPHCamDeviceList);
                                OnReceivedInfo("Exception");
                                return;
                            }
-                           for (int i = 0; i < u16DevNum_1; i++)
+                           for (int i = 0; i < u16DevNum; i++)
                            {
                                // Reads record i at offset i times the record size, for example
                                // record 2 at 2 × 2056 = 4112 bytes.
-                               _oSPHCamDevice = (SPHCam.T_SPHCamDeviceData)Marshal.PtrToStructure(pSPHCamDeviceList_0 + Marshal.SizeOf(_oSPHCamDeviceData) * i, typeof(SPHCam.T_SPHCamDeviceData));
+                               _oSPHCamDevice = (SPHCam.T_SPHCamDeviceData)Marshal.PtrToStructure(pSPHCamDeviceList + Marshal.SizeOf(_oSPHCamDeviceData) * i, typeof(SPHCam.T_SPHCamDeviceData));
                                ManagementObjectCollection managementObjectCollection;
                                // The WMI Description filter is an exact string, so it only matches
                                // systems whose driver text is in that language.
@@ -152,7 +152,7 @@ namespace VideoGuider
                                            }
                                            catch (Exception)
                                            {
-                                               Marshal.FreeHGlobal(pSPHCamDeviceList_0);
+                                               Marshal.FreeHGlobal(pSPHCamDeviceList);
                                                OnReceivedInfo("Exception");
                                                return;
                                            }
@@ -169,7 +169,7 @@ namespace VideoGuider
                                            }
                                            catch (Exception)
                                            {
-                                               Marshal.FreeHGlobal(pSPHCamDeviceList_0);
+                                               Marshal.FreeHGlobal(pSPHCamDeviceList);
                                                OnReceivedInfo("Exception");
                                                return;
                                            }
@@ -190,7 +190,7 @@ namespace VideoGuider
                                            }
                                            catch (Exception)
                                            {
-                                               Marshal.FreeHGlobal(pSPHCamDeviceList_0);
+                                               Marshal.FreeHGlobal(pSPHCamDeviceList);
                                                OnReceivedInfo("Exception");
                                                return;
                                            }
@@ -199,7 +199,7 @@ namespace VideoGuider
                                    }
                                }
                            }
-                           Marshal.FreeHGlobal(pSPHCamDeviceList_0);
+                           Marshal.FreeHGlobal(pSPHCamDeviceList);
                            if (num > 0)
                            {
                                // "Seccess" is spelled this way here and in Task2, and subscribers
