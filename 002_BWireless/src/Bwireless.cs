@@ -241,7 +241,7 @@ namespace BWireless
                     msg = msg.Trim();
                     msg = msg.Replace("\n", "");
                     msg = msg.Replace("\t", "");
-                    Res_Key jsonKey = (Res_Key)(JsonConvert.DeserializeObject(msg.Trim(), (typeof(Res_Key))));
+                    Res_Key jsonKey = (Res_Key)JsonConvert.DeserializeObject(msg.Trim(), typeof(Res_Key));
                     if (jsonKey == null)
                     {
                         return;
@@ -785,7 +785,7 @@ namespace BWireless
                 BWireless.Json.GetVideoProp jsonGetVideoProp = new Json.GetVideoProp();
                 jsonGetVideoProp.Method = "GetVideoProp";
                 jsonGetVideoProp.Name = "USB SCan";
-                jsonGetVideoProp.VideoProperty = Prop.ToString();
+                jsonGetVideoProp.VideoProperty = Prop;
                 string Cmd;
                 Cmd = JsonConvert.SerializeObject(jsonGetVideoProp);
                 byte[] bmsg = TcpControl.SendAndRecive(Cmd);

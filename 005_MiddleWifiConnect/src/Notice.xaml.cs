@@ -109,12 +109,11 @@ namespace MiddleWifiConnect
                 List<WifiState.WIFI> wifiList = bm.GetWifiList();
                 WifiState.WIFI wf = new WifiState.WIFI();
                 bool isExist = false;
-                string wifiname_s = wifiname;
                 // SSIDs are compared trimmed and case-insensitively. If several entries match, the
                 // last one wins.
                 foreach (WifiState.WIFI var in wifiList)
                 {
-                    if (wifiname_s.Trim().ToLower() == var.SSID.Trim().ToLower())
+                    if (wifiname.Trim().ToLower() == var.SSID.Trim().ToLower())
                     {
                         wf = var;
                         isExist = true;

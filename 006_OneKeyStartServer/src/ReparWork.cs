@@ -37,12 +37,10 @@ namespace OneKeyStartServer
 
         #region SendMessage
 
-        public static void UDPSendMessage(string obj, int port)
+        public static void UDPSendMessage(string sendStr, int port)
         {
             try
             {
-
-                string sendStr = obj;
 
                 // Encoding.Default is the system ANSI code page, so the receiver must decode with
                 // the same code page or non-ASCII text is garbled.

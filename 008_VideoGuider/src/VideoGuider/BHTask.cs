@@ -139,7 +139,7 @@ namespace VideoGuider
                                 pathindex += "installservice.bat";
                                 Process p = new Process();
                                 p.StartInfo.FileName = pathindex;
-                                p.StartInfo.Arguments = string.Format("{0}", 10);
+                                p.StartInfo.Arguments = "10";
                                 p.StartInfo.CreateNoWindow = true;
                                 p.Start();
                                 // The loop waits for the script so the next pass sees the service
