@@ -481,10 +481,10 @@ namespace BWireless
                 if (TcpControl == null) { return new Reply("控制链接未实例化"); }
                 if (TcpControl.IsConnected == false) { return new Reply("控制链路未连接！"); }
                 AutoReOpenTimer.Stop();
-                BWireless.Json.ClosePreview jsonOpenPreview = new Json.ClosePreview();
-                jsonOpenPreview.Method = "ClosePreview";
-                jsonOpenPreview.Name = "USB Scan";
-                byte[] bmsg = TcpControl.SendAndRecive(JsonConvert.SerializeObject(jsonOpenPreview));
+                BWireless.Json.ClosePreview jsonClosePreview = new Json.ClosePreview();
+                jsonClosePreview.Method = "ClosePreview";
+                jsonClosePreview.Name = "USB Scan";
+                byte[] bmsg = TcpControl.SendAndRecive(JsonConvert.SerializeObject(jsonClosePreview));
                 if (bmsg == null)
                 {
                     return new Reply("返回消息错误！");
@@ -1045,12 +1045,12 @@ namespace BWireless
                 {
                     return new Reply("");
                 }
-                Res_BaseJson JsonResult_SetVideoProp = (Res_BaseJson)JsonConvert.DeserializeObject(msg.Trim(), typeof(Res_BaseJson));
-                if (JsonResult_SetVideoProp == null)
+                Res_BaseJson JsonResult_BaseJson = (Res_BaseJson)JsonConvert.DeserializeObject(msg.Trim(), typeof(Res_BaseJson));
+                if (JsonResult_BaseJson == null)
                 {
                     return new Reply("获取消息失败");
                 }
-                if (JsonResult_SetVideoProp.Result != 0)
+                if (JsonResult_BaseJson.Result != 0)
                 {
                     return new Reply("复位视频流失败");
                 }
@@ -1157,9 +1157,9 @@ namespace BWireless
                 {
                     return new Reply("控制链路未连接");
                 }
-                BWireless.Json.BaseJson jsonGetErrorCode = new Json.BaseJson();
-                jsonGetErrorCode.Method = "KeepAlive";
-                byte[] bmsg = TcpControl.SendAndRecive(JsonConvert.SerializeObject(jsonGetErrorCode));
+                BWireless.Json.BaseJson jsonKeepAlive = new Json.BaseJson();
+                jsonKeepAlive.Method = "KeepAlive";
+                byte[] bmsg = TcpControl.SendAndRecive(JsonConvert.SerializeObject(jsonKeepAlive));
                 if (bmsg == null)
                 {
                     return new Reply("返回消息错误！");
@@ -1187,9 +1187,9 @@ namespace BWireless
                 {
                     return;
                 }
-                BWireless.Json.BaseJson jsonGetErrorCode = new Json.BaseJson();
-                jsonGetErrorCode.Method = "KeepAlive";
-                TcpControl.Send(JsonConvert.SerializeObject(jsonGetErrorCode));
+                BWireless.Json.BaseJson jsonKeepAlive = new Json.BaseJson();
+                jsonKeepAlive.Method = "KeepAlive";
+                TcpControl.Send(JsonConvert.SerializeObject(jsonKeepAlive));
             }
             catch (Exception)
             {

@@ -111,11 +111,11 @@ namespace MiddleWifiConnect
                 bool isExist = false;
                 // SSIDs are compared trimmed and case-insensitively. If several entries match, the
                 // last one wins.
-                foreach (WifiState.WIFI var in wifiList)
+                foreach (WifiState.WIFI wifi in wifiList)
                 {
-                    if (wifiname.Trim().ToLower() == var.SSID.Trim().ToLower())
+                    if (wifiname.Trim().ToLower() == wifi.SSID.Trim().ToLower())
                     {
-                        wf = var;
+                        wf = wifi;
                         isExist = true;
                     }
                 }
@@ -368,14 +368,14 @@ namespace MiddleWifiConnect
         {
             try
             {
-                RegistryKey color = null;
-                color = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ALRAVO", false);
+                RegistryKey regKey = null;
+                regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ALRAVO", false);
                 string strKey = string.Empty;
-                if (color != null && color.GetValue(key) != null)
+                if (regKey != null && regKey.GetValue(key) != null)
                 {
-                    strKey = color.GetValue(key).ToString();
+                    strKey = regKey.GetValue(key).ToString();
                 }
-                if (color != null) { color.Close(); }
+                if (regKey != null) { regKey.Close(); }
                 return strKey;
             }
             catch (Exception)

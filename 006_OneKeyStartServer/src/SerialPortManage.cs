@@ -203,16 +203,16 @@ namespace OneKeyStartServer
                 SerialEnable = false;//默认关闭
 
                 //获得当前串口值
-                RegistryKey hlLocalMachine = null;
-                hlLocalMachine = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\BHYF\SerialOption", true);
-                if (hlLocalMachine == null)
+                RegistryKey serialOptionKey = null;
+                serialOptionKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\BHYF\SerialOption", true);
+                if (serialOptionKey == null)
                 {
                     return;
                 }
 
-                if (hlLocalMachine.GetValue("SerialEnable") != null)
+                if (serialOptionKey.GetValue("SerialEnable") != null)
                 {
-                    string strSerialEnable = hlLocalMachine.GetValue("SerialEnable").ToString();
+                    string strSerialEnable = serialOptionKey.GetValue("SerialEnable").ToString();
                     // Only "enable" or "1", ignoring case and surrounding spaces, turns the port
                     // on. Any other value turns it off.
                     if (strSerialEnable.Trim().ToLower() == ("enable") || strSerialEnable.ToLower().Trim() == "1")
@@ -230,9 +230,9 @@ namespace OneKeyStartServer
                 }
 
                 //SerialCOM 格式为 COM+数字
-                if (hlLocalMachine.GetValue("SerialCOM") != null)
+                if (serialOptionKey.GetValue("SerialCOM") != null)
                 {
-                    string COM = hlLocalMachine.GetValue("SerialCOM").ToString();
+                    string COM = serialOptionKey.GetValue("SerialCOM").ToString();
                     // Only a value that starts with "com" replaces the port name. Any other value
                     // keeps the name set before this call.
                     if (COM.Trim().ToLower().StartsWith("com"))
@@ -241,7 +241,7 @@ namespace OneKeyStartServer
                     }
                 }
 
-                hlLocalMachine.Close();
+                serialOptionKey.Close();
             }
             catch (Exception)
             {

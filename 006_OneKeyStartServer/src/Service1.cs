@@ -38,7 +38,7 @@ namespace OneKeyStartServer
         CameraManage ThisCameraManage = null;
 
         System.Threading.Thread MainCycleThread;
-        System.Timers.Timer Timer1000ms;
+        System.Timers.Timer Timer3000ms;
 
         SerialPortManage ThisSerialPortManage;
         string TargetSoftName = "VideoPaint";
@@ -148,7 +148,7 @@ namespace OneKeyStartServer
         /// Fires every 3 s. Recreates the poll thread if it was never created or has ended, for
         /// example after an exception ended it.
         /// </summary>
-        private void Timer1000ms_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void Timer3000ms_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             try
             {
@@ -190,7 +190,7 @@ namespace OneKeyStartServer
                 }
                 MainCycleThreadProcessInit();
 
-                InitTimer1000ms();
+                InitTimer3000ms();
 
                 Ultis.Log("服务运行成功！");
             }
@@ -283,13 +283,12 @@ namespace OneKeyStartServer
 
             }
         }
-        private void InitTimer1000ms()
+        private void InitTimer3000ms()
         {
-            // Interval is 3000 ms despite the name.
-            this.Timer1000ms = new System.Timers.Timer(3000);
-            this.Timer1000ms.Elapsed -= new System.Timers.ElapsedEventHandler(this.Timer1000ms_Elapsed);
-            this.Timer1000ms.Elapsed += new System.Timers.ElapsedEventHandler(this.Timer1000ms_Elapsed);
-            this.Timer1000ms.Enabled = true;
+            this.Timer3000ms = new System.Timers.Timer(3000);
+            this.Timer3000ms.Elapsed -= new System.Timers.ElapsedEventHandler(this.Timer3000ms_Elapsed);
+            this.Timer3000ms.Elapsed += new System.Timers.ElapsedEventHandler(this.Timer3000ms_Elapsed);
+            this.Timer3000ms.Enabled = true;
         }
         private void MainCycleThreadProcessInit()
         {
