@@ -510,7 +510,7 @@ namespace OneKeyStartServer
             //CMD_Mirror
              findpos = -1;
             findpos = GetTargetBytePoint(ReadBuffer, CMD_Mirror);
-            if (findpos >= 0 || ReadBuffer == CMD_TurnRight)//解析到指令拷本指令 
+            if (findpos >= 0 || ReadBuffer == CMD_Mirror)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
                 Ultis.Log("解析命令：镜像");
