@@ -28,7 +28,7 @@ namespace OneKeyStartServer
             }
             catch (Exception e)
             {
-                Ultis.Log("Udp初始化失败" + e.Message);
+                Utils.Log("Udp初始化失败" + e.Message);
             }
 
 
@@ -51,14 +51,14 @@ namespace OneKeyStartServer
                 // If UdpInit never succeeded, udpcSend is null here. The resulting exception is
                 // caught below and only logged.
                 udpcSend.Send(sendData, sendData.Length, remote);
-                Ultis.Log("UDP发送数据到:" + remote + "内容:" + sendStr);
+                Utils.Log("UDP发送数据到:" + remote + "内容:" + sendStr);
 
 
             }
             catch (Exception ex)
             {
 
-                Ultis.Log("UDP发送数据失败:" + ex.Message);
+                Utils.Log("UDP发送数据失败:" + ex.Message);
 
 
             }
@@ -66,7 +66,7 @@ namespace OneKeyStartServer
         #endregion
     }
 
-    public class Ultis
+    public class Utils
     {
 
         public static bool LogEnable = true;

@@ -60,9 +60,9 @@ namespace OneKeyStartServer
         /// Panel key commands are four bytes long and differ only in the last byte, so none can
         /// match inside another.
         /// </summary>
-        private static byte[] CMD_DeivceOpen = { 0x4B, 0x45, 0x59, 0x31 };//KEY1设备打开
+        private static byte[] CMD_DeviceOpen = { 0x4B, 0x45, 0x59, 0x31 };//KEY1设备打开
 
-        private static byte[] CMD_DeivceClose = { 0x4B, 0x45, 0x59, 0x32 };//KEY2设备关闭
+        private static byte[] CMD_DeviceClose = { 0x4B, 0x45, 0x59, 0x32 };//KEY2设备关闭
 
         private static byte[] CMD_TakePic = { 0x4B, 0x45, 0x59, 0x37 };//KEY7 扫描图片
         
@@ -96,9 +96,9 @@ namespace OneKeyStartServer
         /// These six-byte commands raise the same events as KEY1, KEY2 and KEY7. They are checked
         /// after all the KEY commands.
         /// </summary>
-        private static byte[] CMD_HZB_DeivceOpen = { 0x53, 0x52, 0x43, 0x00, 0x01, 0x17 };//打开设备
+        private static byte[] CMD_HZB_DeviceOpen = { 0x53, 0x52, 0x43, 0x00, 0x01, 0x17 };//打开设备
 
-        private static byte[] CMD_HZB_DeivceClose = { 0x53, 0x52, 0x43, 0x00, 0x02, 0x16 };//关闭设备
+        private static byte[] CMD_HZB_DeviceClose = { 0x53, 0x52, 0x43, 0x00, 0x02, 0x16 };//关闭设备
 
         private static byte[] CMD_HZB_TakePic = { 0x53, 0x52, 0x43, 0x0A, 0x00, 0x0E };//拍照
 
@@ -134,7 +134,7 @@ namespace OneKeyStartServer
                 }
                 // SerialOK stays false on every path below until the port is seen open.
                 this.SerialOK = false;
-                Ultis.Log("3");
+                Utils.Log("3");
                 //串口为空设置当前值
                 if (this.SerialCOM == string.Empty)
                 {
@@ -146,13 +146,13 @@ namespace OneKeyStartServer
                     }
                     foreach (string port in ports)
                     {
-                        Ultis.Log("加载的COM口:" + port);
+                        Utils.Log("加载的COM口:" + port);
                     }
                     // When no name is configured, the first port reported by the system is used.
                     this.SerialCOM = ports[0];//设置为第一个名称
                 }
-                Ultis.Log("4");
-                Ultis.Log("当前COM口:" + this.SerialCOM);
+                Utils.Log("4");
+                Utils.Log("当前COM口:" + this.SerialCOM);
 
                 // The port runs at the configured baud rate with 8 data bits, one stop bit and no
                 // parity. The panel must use the same settings.
@@ -171,11 +171,11 @@ namespace OneKeyStartServer
                 this.SerialPortControl.DataReceived -= SerialPortControl_DataReceived;//串口收到数据事件
                 this.SerialPortControl.DataReceived += SerialPortControl_DataReceived;
 
-                Ultis.Log("当前COM口:" + this.SerialCOM + "打开成功！1");
+                Utils.Log("当前COM口:" + this.SerialCOM + "打开成功！1");
                 // Open throws if the port is missing or in use. The catch below logs it, and
                 // SerialOK remains false.
                 this.SerialPortControl.Open();
-                Ultis.Log("当前COM口:" + this.SerialCOM + "打开成功！2");
+                Utils.Log("当前COM口:" + this.SerialCOM + "打开成功！2");
                 //确定是否打开串口
 
                 if (this.SerialPortControl.IsOpen)
@@ -184,11 +184,11 @@ namespace OneKeyStartServer
                     this.SerialOK = true;
                     return;
                 }
-                Ultis.Log("串口初始化成功！");
+                Utils.Log("串口初始化成功！");
             }
             catch (Exception exp)
             {
-                Ultis.Log("串口初始化失败！!" + exp.ToString());//写Log文件
+                Utils.Log("串口初始化失败！!" + exp.ToString());//写Log文件
             }
         }
         /// <summary>
@@ -317,7 +317,7 @@ namespace OneKeyStartServer
             // a closed port and builds a new port object.
             this.SerialPortControl.Close();
             SerialOK = false;//关闭
-            Ultis.Log("串口接收错误:串口关闭" + e.EventType.ToString());
+            Utils.Log("串口接收错误:串口关闭" + e.EventType.ToString());
         }
         /// <summary>
         /// 串口收到数据事件
@@ -338,20 +338,20 @@ namespace OneKeyStartServer
                 // The log shows the raw bytes as spaced hex, for example " 4B 45 59 31".
                 strbytsread += " " + ReadBuffer[k].ToString("X2");
             }
-            Ultis.Log("收到串口数据:" + strbytsread);//从串口中取数据
+            Utils.Log("收到串口数据:" + strbytsread);//从串口中取数据
 
-            //CMD_DeivceOpen
+            //CMD_DeviceOpen
             int findpos = -1;
-            findpos = GetTargetBytePoint(ReadBuffer, CMD_DeivceOpen);
+            findpos = GetTargetBytePoint(ReadBuffer, CMD_DeviceOpen);
             // Each check returns after its first match, so only one command is dispatched per
             // read, in the order listed here. A buffer holding two commands raises only the one
             // checked earlier.
-            if (findpos >= 0 || ReadBuffer == CMD_DeivceOpen)//解析到指令拷本指令 
+            if (findpos >= 0 || ReadBuffer == CMD_DeviceOpen)//解析到指令拷本指令 
             {
                 // The acknowledgement goes back to the panel before the application is notified,
                 // so a slow handler does not delay it.
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：设备打开");
+                Utils.Log("解析命令：设备打开");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.DeviceOpen);
@@ -360,16 +360,16 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
 
-            //CMD_DeivceClose
+            //CMD_DeviceClose
              findpos = -1;
-            findpos = GetTargetBytePoint(ReadBuffer, CMD_DeivceClose);
-            if (findpos >= 0 || ReadBuffer == CMD_DeivceClose)//解析到指令拷本指令 
+            findpos = GetTargetBytePoint(ReadBuffer, CMD_DeviceClose);
+            if (findpos >= 0 || ReadBuffer == CMD_DeviceClose)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：设备关闭");
+                Utils.Log("解析命令：设备关闭");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.DeviceClose);
@@ -378,7 +378,7 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
 
             //CMD_TakePic
@@ -387,7 +387,7 @@ namespace OneKeyStartServer
             if (findpos >= 0 || ReadBuffer == CMD_TakePic)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：设备拍照");
+                Utils.Log("解析命令：设备拍照");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.TakePic);
@@ -396,7 +396,7 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
 
             //CMD_ZOOMIN
@@ -405,7 +405,7 @@ namespace OneKeyStartServer
             if (findpos >= 0 || ReadBuffer == CMD_ZOOMIN)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：放大");
+                Utils.Log("解析命令：放大");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.ZoomIn);
@@ -414,7 +414,7 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
 
             //CMD_ZOOMOUT
@@ -423,7 +423,7 @@ namespace OneKeyStartServer
             if (findpos >= 0 || ReadBuffer == CMD_ZOOMOUT)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：缩小");
+                Utils.Log("解析命令：缩小");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.ZoomOut);
@@ -432,7 +432,7 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
 
             //CMD_ScreenCompare
@@ -441,7 +441,7 @@ namespace OneKeyStartServer
             if (findpos >= 0 || ReadBuffer == CMD_ScreenCompare)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：图片对比");
+                Utils.Log("解析命令：图片对比");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.ImageCompare);
@@ -450,7 +450,7 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
 
             //CMD_Freeze
@@ -459,7 +459,7 @@ namespace OneKeyStartServer
             if (findpos >= 0 || ReadBuffer == CMD_Freeze)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：冻结");
+                Utils.Log("解析命令：冻结");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.Freeze);
@@ -468,7 +468,7 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
 
             //CMD_TurnLeft
@@ -477,7 +477,7 @@ namespace OneKeyStartServer
             if (findpos >= 0 || ReadBuffer == CMD_TurnLeft)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：左旋转");
+                Utils.Log("解析命令：左旋转");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.TurnLeft);
@@ -486,7 +486,7 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
 
             //CMD_TurnRight
@@ -495,7 +495,7 @@ namespace OneKeyStartServer
             if (findpos >= 0 || ReadBuffer == CMD_TurnRight)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：右旋转");
+                Utils.Log("解析命令：右旋转");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.TurnRight);
@@ -504,7 +504,7 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
 
             //CMD_Mirror
@@ -513,7 +513,7 @@ namespace OneKeyStartServer
             if (findpos >= 0 || ReadBuffer == CMD_Mirror)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：镜像");
+                Utils.Log("解析命令：镜像");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.Mirror);
@@ -522,16 +522,16 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
 
-            //CMD_HZB_DeivceOpen
+            //CMD_HZB_DeviceOpen
             findpos = -1;
-            findpos = GetTargetBytePoint(ReadBuffer, CMD_HZB_DeivceOpen);
-            if (findpos >= 0 || ReadBuffer == CMD_HZB_DeivceOpen)//解析到指令拷本指令 
+            findpos = GetTargetBytePoint(ReadBuffer, CMD_HZB_DeviceOpen);
+            if (findpos >= 0 || ReadBuffer == CMD_HZB_DeviceOpen)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：设备打开");
+                Utils.Log("解析命令：设备打开");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.DeviceOpen);
@@ -540,16 +540,16 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
 
-            //CMD_HZB_DeivceClose
+            //CMD_HZB_DeviceClose
             findpos = -1;
-            findpos = GetTargetBytePoint(ReadBuffer, CMD_HZB_DeivceClose);
-            if (findpos >= 0 || ReadBuffer == CMD_HZB_DeivceClose)//解析到指令拷本指令 
+            findpos = GetTargetBytePoint(ReadBuffer, CMD_HZB_DeviceClose);
+            if (findpos >= 0 || ReadBuffer == CMD_HZB_DeviceClose)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：设备关闭");
+                Utils.Log("解析命令：设备关闭");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.DeviceClose);
@@ -558,7 +558,7 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
 
             //CMD_HZB_TakePic
@@ -567,7 +567,7 @@ namespace OneKeyStartServer
             if (findpos >= 0 || ReadBuffer == CMD_HZB_TakePic)//解析到指令拷本指令 
             {
                 this.SerialPortControl.Write(CMD_Answer, 0, 3);
-                Ultis.Log("解析命令：设备拍照");
+                Utils.Log("解析命令：设备拍照");
                 if (OnSerialControl != null)
                 {
                     OnSerialControl(SerialControlCMD.TakePic);
@@ -576,7 +576,7 @@ namespace OneKeyStartServer
             }
             else
             {
-                Ultis.Log("解析命令错误：" + findpos);
+                Utils.Log("解析命令错误：" + findpos);
             }
         }
 

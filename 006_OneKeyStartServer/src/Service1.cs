@@ -62,14 +62,14 @@ namespace OneKeyStartServer
             ThisCameraManage = new CameraManage(IntPtr.Zero);
             if (!ThisCameraManage.Init())
             {
-                Ultis.Log("摄像头初始化失败！");
+                Utils.Log("摄像头初始化失败！");
             }
 
             ThisSerialPortManage = new SerialPortManage();
             ThisSerialPortManage.OnSerialControl += new SerialPortManage.SerialControlDelegate(ThisSerialPortManage_OnSerialControl);
             ThisSerialPortManage.Init();
 
-            Ultis.Log("服务初始化成功！");
+            Utils.Log("服务初始化成功！");
     
         }
         
@@ -86,54 +86,54 @@ namespace OneKeyStartServer
                     case SerialControlCMD.DeviceClose:                      
                         UdpManage.UdpInit();
                         UdpManage.UDPSendMessage(CMD_Close, TargetSoftUDPPort);
-                        Ultis.Log("串口命令控制设备关闭!");
+                        Utils.Log("串口命令控制设备关闭!");
                         break;
                     case SerialControlCMD.DeviceOpen:
                         if (!IsTargetSoftRunning(this.TargetSoftName))
                         {
-                            Ultis.Log("串口命令控制启动!");
+                            Utils.Log("串口命令控制启动!");
                             StartApp(runpath);
                         }
                         break;
                     case SerialControlCMD.TakePic:
                         UdpManage.UdpInit();
                         UdpManage.UDPSendMessage(CMD_TakePic, TargetSoftUDPPort);
-                        Ultis.Log("串口命令控制拍照!");
+                        Utils.Log("串口命令控制拍照!");
                         break;
                     case SerialControlCMD.Freeze:
                         UdpManage.UdpInit();
                         UdpManage.UDPSendMessage(CMD_Freeze, TargetSoftUDPPort);
-                        Ultis.Log("串口命令冻结");
+                        Utils.Log("串口命令冻结");
                         break;
                     case SerialControlCMD.ImageCompare:
                         UdpManage.UdpInit();
                         UdpManage.UDPSendMessage(CMD_ImageCompare, TargetSoftUDPPort);
-                        Ultis.Log("串口命令图片对比");
+                        Utils.Log("串口命令图片对比");
                         break;
                     case SerialControlCMD.TurnLeft:
                         UdpManage.UdpInit();
                         UdpManage.UDPSendMessage(CMD_TurnLeft, TargetSoftUDPPort);
-                        Ultis.Log("串口命令左旋转");
+                        Utils.Log("串口命令左旋转");
                         break;
                     case SerialControlCMD.TurnRight:
                         UdpManage.UdpInit();
                         UdpManage.UDPSendMessage(CMD_TurnRight, TargetSoftUDPPort);
-                        Ultis.Log("串口命令右旋转");
+                        Utils.Log("串口命令右旋转");
                         break;
                     case SerialControlCMD.ZoomIn:
                         UdpManage.UdpInit();
                         UdpManage.UDPSendMessage(CMD_ZoomIn, TargetSoftUDPPort);
-                        Ultis.Log("串口命令放大");
+                        Utils.Log("串口命令放大");
                         break;
                     case SerialControlCMD.ZoomOut:
                         UdpManage.UdpInit();
                         UdpManage.UDPSendMessage(CMD_ZoomOut, TargetSoftUDPPort);
-                        Ultis.Log("窗口命令缩小");
+                        Utils.Log("窗口命令缩小");
                         break;
                     case SerialControlCMD.Mirror:
                         UdpManage.UdpInit();
                         UdpManage.UDPSendMessage(CMD_Mirror, TargetSoftUDPPort);
-                        Ultis.Log("窗口命令缩小");
+                        Utils.Log("窗口命令缩小");
                         break;
                 }
             }
@@ -141,7 +141,7 @@ namespace OneKeyStartServer
             {
                 // Any exception while handling a command is logged here and not passed back to the
                 // caller.
-                Ultis.Log("处理消息错误");
+                Utils.Log("处理消息错误");
             }
         }
         /// <summary>
@@ -176,7 +176,7 @@ namespace OneKeyStartServer
                 {
                     TargetSoftPath = @"C:\Program Files (x86)\ALRAVO\The Imaging Center\VideoPaint.exe";
                 }
-                Ultis.Log("获取到目标软件路径：" + TargetSoftPath);
+                Utils.Log("获取到目标软件路径：" + TargetSoftPath);
 
                 // run.exe next to the service is what gets launched. TargetSoftPath only has to be
                 // non-empty for the poll loop to proceed.
@@ -192,11 +192,11 @@ namespace OneKeyStartServer
 
                 InitTimer3000ms();
 
-                Ultis.Log("服务运行成功！");
+                Utils.Log("服务运行成功！");
             }
             catch (Exception ex)
             {
-                Ultis.Log("服务运行失败！" + ex.Message);
+                Utils.Log("服务运行失败！" + ex.Message);
             }
         }
         protected override void OnStop()
@@ -210,11 +210,11 @@ namespace OneKeyStartServer
                 {
                     MainCycleThread.Abort();
                 }
-                Ultis.Log("服务停止成功！");
+                Utils.Log("服务停止成功！");
             }
             catch (Exception ex)
             {
-                Ultis.Log("服务停止失败" + ex.Message);
+                Utils.Log("服务停止失败" + ex.Message);
             }
         }
 
@@ -237,47 +237,47 @@ namespace OneKeyStartServer
                 case RemoteButtonType.Btn_Snap:
                     if (IsTargetSoftRunning(this.TargetSoftName)) { return; }
 
-                       Ultis.Log("监测到向右旋转按键！");
+                       Utils.Log("监测到向右旋转按键！");
                     if (StartApp(runpath))
                     {
-                        Ultis.Log("软件启动成功，关闭键盘扫描线程");                        
+                        Utils.Log("软件启动成功，关闭键盘扫描线程");                        
                     }
 
                     break;
                 case RemoteButtonType.Rotate_Left:
                     if (IsTargetSoftRunning(this.TargetSoftName)) { return; }
 
-                        Ultis.Log("监测到向右旋转按键！");
+                        Utils.Log("监测到向右旋转按键！");
                     if (StartApp(runpath))
                     {
-                        Ultis.Log("软件启动成功，关闭键盘扫描线程");
+                        Utils.Log("软件启动成功，关闭键盘扫描线程");
                     }
                     break;
                 case RemoteButtonType.Rotate_Right:
                     if (IsTargetSoftRunning(this.TargetSoftName)) { return; }
 
-                        Ultis.Log("监测到向右旋转按键！");
+                        Utils.Log("监测到向右旋转按键！");
                     if (StartApp(runpath))
                     {
-                        Ultis.Log("软件启动成功，关闭键盘扫描线程");
+                        Utils.Log("软件启动成功，关闭键盘扫描线程");
                     }
                     break;
                 case RemoteButtonType.Zoom_In:
                     if (IsTargetSoftRunning(this.TargetSoftName)) { return; }
 
-                        Ultis.Log("监测到向右旋转按键！");
+                        Utils.Log("监测到向右旋转按键！");
                     if (StartApp(runpath))
                     {
-                        Ultis.Log("软件启动成功，关闭键盘扫描线程");
+                        Utils.Log("软件启动成功，关闭键盘扫描线程");
                     }
                     break;
                 case RemoteButtonType.Zoom_Out:
                     if (IsTargetSoftRunning(this.TargetSoftName)) { return; }
 
-                        Ultis.Log("监测到向右旋转按键！");
+                        Utils.Log("监测到向右旋转按键！");
                     if (StartApp(runpath))
                     {
-                        Ultis.Log("软件启动成功，关闭键盘扫描线程");
+                        Utils.Log("软件启动成功，关闭键盘扫描线程");
                     }
                     break;
 
@@ -325,7 +325,7 @@ namespace OneKeyStartServer
                         }
                         if (System.IO.File.Exists(filepath))
                         {
-                            Ultis.Log("启动APP  AltaLix");
+                            Utils.Log("启动APP  AltaLix");
                             StartApp(filepath);
                         }
                     }
@@ -335,7 +335,7 @@ namespace OneKeyStartServer
                 // AltaLix check above still runs on each pass.
                 if (TargetSoftPath == string.Empty || !System.IO.File.Exists(runpath))
                 {
-                    Ultis.Log("目标软件路径不正确:" + runpath);
+                    Utils.Log("目标软件路径不正确:" + runpath);
                     System.Threading.Thread.Sleep(5000);
                     continue;
                 }
@@ -349,7 +349,7 @@ namespace OneKeyStartServer
                     ThisCameraManage.GetAllTheDevice();
                     if (ThisCameraManage.SPHCamDeviceList.Length <= 0)
                     {
-                        Ultis.Log("未监测到设备！");
+                        Utils.Log("未监测到设备！");
                         System.Threading.Thread.Sleep(1000);
                         continue;
                     }
@@ -367,7 +367,7 @@ namespace OneKeyStartServer
                 {
                     int ret = SPHCam.MySPHCam_SPHCam_CheckButtonState(ref ThisCameraManage.SPHCamDeviceList[0]);
 
-                    Ultis.Log("检测到按键值:" + ret);
+                    Utils.Log("检测到按键值:" + ret);
                     // Codes 0, 3 and 9 go on to the forward below, and 0 sends nothing. Any other
                     // code is forwarded at once as "[KEYn/]" (code 5 sends "[KEY5/]") and may
                     // launch run.exe.
@@ -382,7 +382,7 @@ namespace OneKeyStartServer
                         default:
                            
                             startSub++;
-                            Ultis.Log("检测到抬臂启动!");
+                            Utils.Log("检测到抬臂启动!");
                             if (startSub <= 0 && ret != 1)
                             {
                                 System.Threading.Thread.Sleep(100);
@@ -487,7 +487,7 @@ namespace OneKeyStartServer
             catch (Exception ex)
             {
 
-                Ultis.Log("路径4" + ex.ToString());
+                Utils.Log("路径4" + ex.ToString());
                 return string.Empty;
             }
         }
@@ -526,7 +526,7 @@ namespace OneKeyStartServer
             }
             catch (Exception ex)
             {
-                Ultis.Log("目标软件启动失败" + ex.Message);
+                Utils.Log("目标软件启动失败" + ex.Message);
                 return false;
             }
         }
