@@ -121,7 +121,7 @@ namespace BWireless
         #endregion
         public bool isEnableOK = true;
 
-        int FixButtonBugFristAutoSet = 1;
+        int FixButtonBugFirstAutoSet = 1;
         #region 公共事件或操作
         /// <summary>
         /// These four events are static, so every instance raises them, and a handler added once
@@ -139,7 +139,7 @@ namespace BWireless
         /// Set this to true to start a 12-frame book pass. It is cleared the same way.
         /// </summary>
         public bool BookCutsPointEnable = false;
-        private int GutsPointCount = 0;
+        private int CutsPointCount = 0;
 
         public event ServerConnectClosedDelegate ServerConnectClosed;
         /// <summary>
@@ -252,8 +252,8 @@ namespace BWireless
                         // each OpenPreview only brings it to 0 and is not passed on. Every later
                         // message, which takes it below 0, raises OnKeyPressedHandle. Messages
                         // that arrive while no handler is attached do not decrement it.
-                        FixButtonBugFristAutoSet--;
-                        if (FixButtonBugFristAutoSet < 0)
+                        FixButtonBugFirstAutoSet--;
+                        if (FixButtonBugFirstAutoSet < 0)
                         {
                             OnKeyPressedHandle(jsonKey.Key);
                         }
@@ -415,7 +415,7 @@ namespace BWireless
                     return null;
                 }
                 // Rearms the drop of the first key message for this preview session.
-                FixButtonBugFristAutoSet = 1;
+                FixButtonBugFirstAutoSet = 1;
                 if (TcpControl == null) { return new Reply("控制链接未实例化"); }
                 if (TcpControl.IsConnected == false) { return new Reply("控制链路未连接！"); }
                 // A null resolution means the 2592 × 1944 default.
@@ -1265,40 +1265,40 @@ namespace BWireless
             LibProcessWifiInterface.SinglePoint sAfter;
             sAfter.x = 0;
             sAfter.y = 0;
-            LibProcessWifiInterface.SImage sGustImage;
+            LibProcessWifiInterface.SImage sCutImage;
             // The crop output buffer is sized to the full input frame at 3 bytes per pixel. For
             // example, 2592 × 1944 × 3 = 15,116,544 bytes. The library writes the real cropped
             // width and height back into the struct.
-            sGustImage.p_uchData = Marshal.AllocHGlobal(Height * Width * 3);
-            sGustImage.i_Height = 0;
-            sGustImage.i_Width = 0;
+            sCutImage.p_uchData = Marshal.AllocHGlobal(Height * Width * 3);
+            sCutImage.i_Height = 0;
+            sCutImage.i_Width = 0;
             IntPtr pPzinfoUser = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(LibProcessWifiInterface.SImage)));
-            Marshal.StructureToPtr(sGustImage, pPzinfoUser, true);
+            Marshal.StructureToPtr(sCutImage, pPzinfoUser, true);
             // Every exit from this point must free structPzinfoUser, the crop pixel buffer and
             // pPzinfoUser. Each branch below frees all three.
             result = LibProcessWifiInterface.BHYF_CutRequestedROI(Img, pPzinfoUser, structPzinfoUser, sBefore, sAfter, 1);
             if (result <= 0)
             {
                 Marshal.FreeHGlobal(structPzinfoUser);
-                Marshal.FreeHGlobal(sGustImage.p_uchData);
+                Marshal.FreeHGlobal(sCutImage.p_uchData);
                 Marshal.FreeHGlobal(pPzinfoUser);
                 return -3;
             }
             else
             {
-                sGustImage = (LibProcessWifiInterface.SImage)Marshal.PtrToStructure(pPzinfoUser, typeof(LibProcessWifiInterface.SImage));
+                sCutImage = (LibProcessWifiInterface.SImage)Marshal.PtrToStructure(pPzinfoUser, typeof(LibProcessWifiInterface.SImage));
                 // The swap works in place on the cropped buffer. Both the enhance input and the
                 // plain output therefore carry the swapped channel order.
-                LibProcessWifiInterface.BHYF_Camctl_RGB2BGR_Data(sGustImage.i_Width, sGustImage.i_Height, sGustImage.i_Height * sGustImage.i_Width * 3, sGustImage.p_uchData);
+                LibProcessWifiInterface.BHYF_Camctl_RGB2BGR_Data(sCutImage.i_Width, sCutImage.i_Height, sCutImage.i_Height * sCutImage.i_Width * 3, sCutImage.p_uchData);
                 if (IsEnhence == true)
                 {
                     LibProcessWifiInterface.SImage sPickImage;
-                    sPickImage.p_uchData = Marshal.AllocHGlobal(sGustImage.i_Width * sGustImage.i_Height * 3);
+                    sPickImage.p_uchData = Marshal.AllocHGlobal(sCutImage.i_Width * sCutImage.i_Height * 3);
                     sPickImage.i_Height = 0;
                     sPickImage.i_Width = 0;
                     IntPtr pstructPickPicINfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(LibProcessWifiInterface.SImage)));
                     Marshal.StructureToPtr(sPickImage, pstructPickPicINfo, true);
-                    result = LibProcessWifiInterface.BHYF_MulticolorOptimizeImage(sGustImage, pstructPickPicINfo, sBefore, sAfter);
+                    result = LibProcessWifiInterface.BHYF_MulticolorOptimizeImage(sCutImage, pstructPickPicINfo, sBefore, sAfter);
                     if (result > 0)
                     {
                         sPickImage = (LibProcessWifiInterface.SImage)Marshal.PtrToStructure(pstructPickPicINfo, typeof(LibProcessWifiInterface.SImage));
@@ -1311,7 +1311,7 @@ namespace BWireless
                         }
                     }
                     Marshal.FreeHGlobal(structPzinfoUser);
-                    Marshal.FreeHGlobal(sGustImage.p_uchData);
+                    Marshal.FreeHGlobal(sCutImage.p_uchData);
                     Marshal.FreeHGlobal(pPzinfoUser);
                     Marshal.FreeHGlobal(sPickImage.p_uchData);
                     Marshal.FreeHGlobal(pstructPickPicINfo);
@@ -1320,11 +1320,11 @@ namespace BWireless
                 {
                     if (HandlePaperPointEnd != null)
                     {
-                        HandlePaperPointEnd(sGustImage.p_uchData, sGustImage.i_Width, sGustImage.i_Height, sGustImage.i_Height * sGustImage.i_Width * 3);
+                        HandlePaperPointEnd(sCutImage.p_uchData, sCutImage.i_Width, sCutImage.i_Height, sCutImage.i_Height * sCutImage.i_Width * 3);
                     }
                     Marshal.FreeHGlobal(structPzinfoUser);
                     Marshal.FreeHGlobal(pPzinfoUser);
-                    Marshal.FreeHGlobal(sGustImage.p_uchData);
+                    Marshal.FreeHGlobal(sCutImage.p_uchData);
                 }
             }
             return 1;
@@ -1371,31 +1371,31 @@ namespace BWireless
                 CurrentFrameWidth = Width;
                 CurrentFrameHeight = Height;
                 // Paper mode and book mode each run only while the other flag is false. With both
-                // flags set, neither runs. The two modes share GutsPointCount, so switching modes
+                // flags set, neither runs. The two modes share CutsPointCount, so switching modes
                 // partway through carries the count over.
                 if ((CutsPointEnable == true) && (BookCutsPointEnable == false))
                 {
-                    this.GutsPointCount++;
+                    this.CutsPointCount++;
                     GetImagePaperPoint(pDataArray, Width, Height, lenght);
                     // After 15 frames of corner detection, the 15th frame is also cropped and
                     // enhanced. The flag is then cleared so this happens once per enable. To run
                     // it again, set CutsPointEnable back to true.
-                    if (GutsPointCount >= 15)
+                    if (CutsPointCount >= 15)
                     {
-                        GutsPointCount = 0;
+                        CutsPointCount = 0;
                         CutsPointEnable = false;
                         OptimizeImage(pDataArray, Width, Height, Height, true);
                     }
                 }
                 if ((CutsPointEnable == false) && (BookCutsPointEnable == true))
                 {
-                    this.GutsPointCount++;
+                    this.CutsPointCount++;
                     GetImageBookPoint(pDataArray, Width, Height, lenght);
                     // Book mode uses 12 frames rather than 15 before splitting and optimizing the
                     // spread. It clears its own flag the same way.
-                    if (GutsPointCount >= 12)
+                    if (CutsPointCount >= 12)
                     {
-                        GutsPointCount = 0;
+                        CutsPointCount = 0;
                         BookCutsPointEnable = false;
                         OptimizeBook(pDataArray, Width, Height, lenght);
                     }
